@@ -23,55 +23,8 @@ namespace BriroRia.WsdlParser
         {
             this.fRodlLibrary = destinationLibrary;
 
-            this.RegisterPrimitiveWsdlTypes(@"string=$$STRING_TYPE_MAPPING$$
-normalizedString=$$STRING_TYPE_MAPPING$$
-boolean=Boolean
-float=Double
-double=Double
-decimal=Decimal
-dateTime=DateTime
-time=DateTime
-date=DateTime
-duration=DateTime
-
-integer=Integer
-int=Integer
-positiveInteger=Integer
-
-long=Int64
-unsignedLong=Int64
-
-short=Integer
-nonPositiveInteger=Integer
-unsignedInt=Integer
-nonNegativeInteger=Integer
-positiveIntegerOrAll=$$STRING_TYPE_MAPPING$$
-unsignedShort=Integer
-
-unsignedByte=Integer
-byte=Integer
-
-anyType=Variant
-anySimpleType=Variant
-any=Variant
-anyUrl=$$STRING_TYPE_MAPPING$$
-anyURI=$$STRING_TYPE_MAPPING$$
-QName=$$STRING_TYPE_MAPPING$$
-normalizedString=$$STRING_TYPE_MAPPING$$
-token=$$STRING_TYPE_MAPPING$$
-NCName=$$STRING_TYPE_MAPPING$$
-
-base64=Binary
-base64Binary=Binary
-hexBinary=Binary
-Binary=Binary
-guid=$$STRING_TYPE_MAPPING$$
-key=$$STRING_TYPE_MAPPING$$
-ID=$$STRING_TYPE_MAPPING$$
-type=$$STRING_TYPE_MAPPING$$
-schema=Xml",
-                "http://www.w3.org/2001/xmlschema", stringTypeMapping);
-            this.RegisterPrimitiveWsdlTypes("guid=Guid", "http://schemas.microsoft.com/2003/10/Serialization/", stringTypeMapping);
+            this.RegisterPrimitiveWsdlTypes(WsdlConstants.Mapping_PrimitiveTypes, WsdlConstants.Namespace_PrimitiveTypes, stringTypeMapping);
+            this.RegisterPrimitiveWsdlTypes(WsdlConstants.Mapping_SerializationTypes, WsdlConstants.Namespace_Serialization, stringTypeMapping);
         }
 
         #endregion
@@ -282,8 +235,10 @@ schema=Xml",
                                                                 element.MaxOccurs,
                                                                 element.IsNillable,
                                                                 false).Name;
-                            else
+                            else if (String.IsNullOrEmpty(element.SchemaTypeName.Name))
                                 fieldType = this.ResolveRodlType(element.RefName.Name, element.RefName.Namespace, field);
+                            else
+                                fieldType = this.ResolveRodlType(element.SchemaTypeName.Name, element.SchemaTypeName.Namespace, field);
                         }
                         else
                             fieldType = this.CreateRodlComplexSequenceType(wsdlTypeName, seq).Name;
@@ -299,7 +254,7 @@ schema=Xml",
                         {
                             string wsdlElementName = FormatWsdlTypeName(element.QualifiedName.Name, element.QualifiedName.Namespace);
                             if (this.fWsdlRegisteredArrayTypes.ContainsKey(wsdlElementName))
-                                field.DataType = this.ResolveRodlType(wsdlElementName, null);
+                                fieldType = this.ResolveRodlType(wsdlElementName, null);
                             else
                             {
                                 XmlQualifiedName rodlTypeName = (string.IsNullOrEmpty(element.RefName.Name))
@@ -433,8 +388,8 @@ schema=Xml",
                                             false);
                 return this.CreateRodlComplexSequenceType(wsdlTypeName, (XmlSchemaSequence)wsdlTypeDefinition.Particle);
             }
-            else if (wsdlTypeDefinition.Particle is XmlSchemaAll)
-                return this.CreateRodlComplexSequenceType(wsdlTypeName, (XmlSchemaAll)wsdlTypeDefinition.Particle);
+            else if (wsdlTypeDefinition.Particle is XmlSchemaAll || wsdlTypeDefinition.Particle is XmlSchemaSequence)
+                return this.CreateRodlComplexSequenceType(wsdlTypeName, (XmlSchemaGroupBase)wsdlTypeDefinition.Particle);
             else if (wsdlTypeDefinition.Particle is XmlSchemaChoice)
                 return this.CreateRodlComplexChoiceType(wsdlTypeName, (XmlSchemaChoice)wsdlTypeDefinition.Particle);
 
@@ -755,7 +710,7 @@ schema=Xml",
             {
                 string rodlTypeName = this.fWsdlRegisteredTypes[realTypeName];
                 if (rodlTypeName == "Binary" && rodlEntity != null)
-                    rodlEntity.CustomAttributes["Encoding"] = wsdlTypeName.Replace("http://www.w3.org/2001/xmlschema:", string.Empty).ToLowerInvariant();
+                    rodlEntity.CustomAttributes["Encoding"] = wsdlTypeName.ToLowerInvariant().Replace("http://www.w3.org/2001/xmlschema:", string.Empty);
                 return rodlTypeName;
             }
             // An unknown name used by an entity is recorded for a later pass. This lets types that

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using BriroRia.ServiceBuilder;
+using Xunit;
+
+namespace Everwood.Tests.Wsdl
+{
+    public class WsdlImportTests
+    {
+        static string DataFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Wsdl", "Data", name);
+
+        static XmlDocument Import(string name, bool nillableWrappers, bool allBindings = false, string libraryName = "", string @namespace = "", string stringType = "UTF8String")
+        {
+            var importer = new SBInterface();
+            Assert.True(importer.ImportWsdl(DataFile(name), nillableWrappers, allBindings, libraryName, @namespace, stringType), importer.LastError);
+            var rodl = new XmlDocument();
+            rodl.LoadXml(importer.ResultRODL);
+            return rodl;
+        }
+
+        // "Name:DataType" (and ":Flag" for parameters) of every entity the path selects
+        static string[] Entities(XmlDocument rodl, string path) =>
+            rodl.SelectNodes(path).Cast<XmlElement>()
+                .Select(e => string.Join(":", new[] { e.GetAttribute("Name"), e.GetAttribute("DataType"), e.GetAttribute("Flag") }.Where(v => v != "")))
+                .ToArray();
+
+        static string Attribute(XmlDocument rodl, string path, string name) =>
+            (rodl.SelectSingleNode(path + "/CustomAttributes/Attribute[@Name='" + name + "']") as XmlElement)?.GetAttribute("Value");
+
+        [Fact]
+        public void ImportWsdl_BuildsServiceOperationsTypesAndFault()
+        {
+            var rodl = Import("calc.wsdl", nillableWrappers: true);
+
+            Assert.Equal("CalcLibrary", rodl.DocumentElement.GetAttribute("Name"));
+            Assert.Equal(new[] { "Calc" }, Entities(rodl, "/Library/Services/Service"));
+            string operations = "/Library/Services/Service/Interfaces/Interface[@Name='Default']/Operations/Operation";
+            Assert.Equal(new[] { "A:Integer:In", "B:Integer:In", "AddResult:Integer:Result" }, Entities(rodl, operations + "[@Name='Add']/Parameters/Parameter"));
+            Assert.Equal("urn:example:calc/Add", Attribute(rodl, operations + "[@Name='Add']", "Action"));
+            Assert.Equal(new[] { "Filter:Color:In", "GetItemsResult:ArrayOfItem:Result" }, Entities(rodl, operations + "[@Name='GetItems']/Parameters/Parameter"));
+            Assert.Equal("1", Attribute(rodl, operations + "[@Name='GetItems']", "SoapActionIsEmpty"));
+
+            // The operations' wrapper elements Add, AddResponse... are removed as unused.
+            Assert.Equal(new[] { "Item", "ArrayOfItem", "UTF8String_Anonymous", "Decimal_Optional" }, Entities(rodl, "/Library/Structs/Struct"));
+            Assert.Equal(new[] { "Id:Integer", "Title:UTF8String", "_Color:Color", "Price:Decimal_Optional", "Note:UTF8String_Anonymous", "Data:Binary" },
+                Entities(rodl, "/Library/Structs/Struct[@Name='Item']/Elements/Element"));
+            Assert.Equal("base64binary", Attribute(rodl, "/Library/Structs/Struct[@Name='Item']/Elements/Element[@Name='Data']", "Encoding"));
+            Assert.Equal(new[] { "Item:Item_Item_Array" }, Entities(rodl, "/Library/Structs/Struct[@Name='ArrayOfItem']/Elements/Element"));
+
+            Assert.Equal(new[] { "Red", "Green", "enum1st" }, Entities(rodl, "/Library/Enums/Enum[@Name='Color']/EnumValues/EnumValue"));
+            var array = (XmlElement)rodl.SelectSingleNode("/Library/Arrays/Array");
+            Assert.Equal("Item_Item_Array", array.GetAttribute("Name"));
+            Assert.Equal("Item", array.GetAttribute("ElementType"));
+            Assert.Equal(new[] { "Code:Integer", "Reason:UTF8String" }, Entities(rodl, "/Library/Exceptions/Exception[@Name='CalcFault']/Elements/Element"));
+        }
+
+        [Fact]
+        public void ImportWsdl_WithoutWrappers_MarksFieldsAndUsesTheGivenNamesAndStringType()
+        {
+            var rodl = Import("calc.wsdl", nillableWrappers: false, libraryName: "Prices", @namespace: "Example.Calc", stringType: "AnsiString");
+
+            Assert.Equal("Prices", rodl.DocumentElement.GetAttribute("Name"));
+            Assert.Equal("Example.Calc", rodl.DocumentElement.GetAttribute("Namespace"));
+            Assert.Equal(new[] { "Item", "ArrayOfItem" }, Entities(rodl, "/Library/Structs/Struct"));
+            string item = "/Library/Structs/Struct[@Name='Item']/Elements/Element";
+            Assert.Equal(new[] { "Id:Integer", "Title:AnsiString", "_Color:Color", "Price:Decimal", "Note:AnsiString", "Data:Binary" }, Entities(rodl, item));
+            Assert.Equal("1", Attribute(rodl, item + "[@Name='Price']", "Optional"));
+            Assert.Equal("1", Attribute(rodl, item + "[@Name='Note']", "Nillable"));
+        }
+
+        [Fact]
+        public void ImportWsdl_MergesWsdlImportsAndResolvesChoiceBranches()
+        {
+            // shop.wsdl holds only bindings and the service; shop-types.wsdl (which imports
+            // shop.wsdl back) holds the schema, messages and port type in another namespace.
+            var rodl = Import("shop.wsdl", nillableWrappers: true);
+
+            Assert.Equal(new[] { "GetPrice_1:Integer:In", "ByCode:UTF8String:In", "GetPriceResult:Double:Result" },
+                Entities(rodl, "//Operation[@Name='GetPrice']/Parameters/Parameter"));
+        }
+
+        [Fact]
+        public void ImportWsdl_PrefersTheSoap12PortOrImportsEveryPort()
+        {
+            var preferred = Import("shop.wsdl", nillableWrappers: true);
+            Assert.Equal(new[] { "Shop" }, Entities(preferred, "/Library/Services/Service"));
+            Assert.Equal("1.2", Attribute(preferred, "/Library/Services/Service", "Version"));
+
+            var all = Import("shop.wsdl", nillableWrappers: true, allBindings: true);
+            Assert.Equal(new[] { "ShopSoap", "ShopSoap12" }, Entities(all, "/Library/Services/Service"));
+            Assert.Equal("ShopSoapLibrary", all.DocumentElement.GetAttribute("Name"));
+        }
+
+        [Fact]
+        public void ImportWsdl_MissingFile_ReturnsFalseWithTheReasonAndClearsTheLastResult()
+        {
+            var importer = new SBInterface();
+            Assert.True(importer.ImportWsdl(DataFile("calc.wsdl"), true, false, "", "", ""));
+
+            Assert.False(importer.ImportWsdl(DataFile("missing.wsdl"), true, false, "", "", ""));
+
+            Assert.StartsWith("Conversion failed", importer.LastError);
+            Assert.Contains("Could not find file", importer.LastError);
+            Assert.Contains("missing.wsdl", importer.LastError);
+            Assert.Equal("", importer.ResultRODL);
+        }
+    }
+}
