@@ -2,11 +2,16 @@
 
 using System;
 using System.Runtime.InteropServices;
+using Licensing;
+using ProductEdition = Licensing.ModeKind;
+using LicenseDialogReason = Licensing.LicenseStatus;
 
 #endregion
 
 namespace BranoMex.Everwood.Live {
 	#region Event Args
+
+	internal delegate void LicenseDialogEventHandler(Statement aSender, LicenseDialogEventArgs ea);
 
 	/// <summary>
 	/// EventArgs for license dialog; internal use only
@@ -18,7 +23,7 @@ namespace BranoMex.Everwood.Live {
 		/// minor first. Both default to 0 when omitted.
 		/// </summary>
 		public LicenseDialogEventArgs(
-			Statement aStatement,
+			Object aStatement,
 			String aProductName,
 			Guid aGuid,
 			ProductEdition aEdition,
@@ -27,9 +32,9 @@ namespace BranoMex.Everwood.Live {
 			Boolean aBeta,
 			DateTime aBuildDate,
 			LicenseDialogReason aReason,
-			Int32 aDaysLeft)
+			[Optional, DefaultParameterValue(0)] Int32 aDaysLeft)
 			: base() {
-			this.mStatement = aStatement;
+			this.mStatement = aStatement as Statement;
 			this.mProductName = aProductName;
 			this.mProductGuid = aGuid;
 			this.mMajorVersion = aMaj;

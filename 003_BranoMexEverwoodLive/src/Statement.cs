@@ -15,6 +15,11 @@ namespace BranoMex.Everwood.Live
     using Microsoft.Win32;
     using BranoMex.Mono.Helpers;
     using System.Reflection;
+    using Licensing;
+    using ProductEdition = Licensing.ModeKind;
+    using LicenseDialogReason = Licensing.LicenseStatus;
+    using LicenseValid = Licensing.ChoiceKind;
+    using LicenseResult = Licensing.ConfirmResult;
 
     /// <summary>
     /// The core Live! engine.
@@ -44,7 +49,7 @@ namespace BranoMex.Everwood.Live
             {
                 fLastTrialPrompt = DateTime.UtcNow;
                 SaveLTP();
-                var lReason = lExpired ? LicenseDialogReason.TrialExpired : LicenseDialogReason.TrialExpiringMayExtend;
+                var lReason = lExpired ? LicenseDialogReason.TrialExpired : LicenseDialogReason.TrialActive;
 
                 LicenseDialogEventArgs lArgs = new LicenseDialogEventArgs(this, aLicense.ProductName, aGuid, aLicense.Edition, aMin, aMaj, aBeta, aBuildDate, lReason, (aLicense.EndDate - lNow).Value.Days);
                 OnLicenseDialogNeeded?.Invoke(this, lArgs);
@@ -72,7 +77,7 @@ namespace BranoMex.Everwood.Live
 
         private LicenseResult ConfirmLicense(License aLicense, Guid aGuid, int aMin, int aMaj, bool aBeta, DateTime aBuildDate, bool aAskToUpdate = true)
         {
-            if (aLicense.LicenseType != LicenseType.Developer)
+            if (aLicense.LicenseType != LicenseType.Full)
                 return ConfirmTrialLicense(aLicense, aGuid, aMin, aMaj, aBeta, aBuildDate, aAskToUpdate);
 
             var lReason = LicenseDialogReason.Missing;
@@ -92,7 +97,7 @@ namespace BranoMex.Everwood.Live
             {
                 if (lReason == LicenseDialogReason.Missing)
                 {
-                    lReason = aLicense.SubscriptionEnd < aBuildDate ? LicenseDialogReason.SubscriptionCanBeRenewed : LicenseDialogReason.SubscriptionRenewNeeded;
+                    lReason = aLicense.SubscriptionEnd < aBuildDate ? LicenseDialogReason.SubExpired : LicenseDialogReason.FileExpired;
                     if (aLicense.EndDate < DateTime.UtcNow)
                         lReason = LicenseDialogReason.TrialExpired;
                     else if ((aLicense.SubscriptionEnd.GetValueOrDefault(DateTime.MaxValue) >= aBuildDate) && (aLicense.FileEndDate >= aBuildDate))
@@ -497,7 +502,7 @@ namespace BranoMex.Everwood.Live
         /// <returns>true if the downloaded licenses were imported, or false if they could not be validated. Throws if the server rejects the username or password.</returns>
         public bool Download(String aUsername, String aPassword)
         {
-            var lRequest = (HttpWebRequest)WebRequest.Create(String.Format("https://licensing.example/api/licenses?name={0}&password={1}", HttpUtility.UrlEncode(aUsername), HttpUtility.UrlEncode(aPassword)));
+            var lRequest = (HttpWebRequest)WebRequest.Create(String.Format(LiveBase.ServerUrl + "/api/licenses?name={0}&password={1}", HttpUtility.UrlEncode(aUsername), HttpUtility.UrlEncode(aPassword)));
             lRequest.AllowAutoRedirect = true;
             using (var lResponse = (HttpWebResponse)lRequest.GetResponse())
             {
@@ -550,7 +555,7 @@ namespace BranoMex.Everwood.Live
                 if (fLicenses != null)
                     foreach (var l in fLicenses)
                     {
-                        if (l.ChkVersion(aMinVersion, aMajVersion) && (l.ProductName == aProductName) && ((l.Edition == aEdition) || (aEdition == ProductEdition.Any) || (l.Edition == ProductEdition.Any)))
+                        if (l.ChkVersion(aMinVersion, aMajVersion) && (l.ProductName == aProductName) && ((l.Edition == aEdition) || (aEdition == ProductEdition.mkpAny) || (l.Edition == ProductEdition.mkpAny)))
                         {
                             if (ConfirmLicense(l, aProductGuid, aMinVersion, aMajVersion, aBeta, aBuildDate, false) == LicenseResult.Yes)
                             {
@@ -579,7 +584,7 @@ namespace BranoMex.Everwood.Live
 
                         case LicenseResult.Yes:
                             aInfo = lBest;
-                            return lBest.LicenseType == LicenseType.Developer ? LicenseValid.Full : LicenseValid.Trial;
+                            return lBest.LicenseType == LicenseType.Full ? LicenseValid.Full : LicenseValid.Trial;
 
                         default:
                             aInfo = null;

@@ -33,7 +33,7 @@ namespace Licensing {
     /// </summary>
     public static Window RunWithBusyWindow(Action a, string aOptionalText = null) {
       var lWindow = new DownloadingLicensesForm();
-      n.dg(lWindow, false);
+      LicenseDownloader.ShowLicenseWindow(lWindow, false);
       if (aOptionalText != null) lWindow.Message.Text = aOptionalText;
 
       bool lDone = false;
@@ -69,7 +69,7 @@ namespace Licensing {
     /// </summary>
     public static Window RunWithInstallProgress(Action<Action<int, int>, Action<String>> a) {
       var lWindow = new InstallingComponentsForm();
-      n.dg(lWindow, false);
+      LicenseDownloader.ShowLicenseWindow(lWindow, false);
 
       System.Windows.Forms.Application.DoEvents();
       try {
@@ -154,14 +154,14 @@ namespace Licensing {
 
           var Key = new LicenseCacheKeyPair<string, string>(lName, lEdition);
           LicensedProduct lLicensedProduct;
-          if (LiveBase.LicensedProducts.im().ContainsKey(Key))
-            lLicensedProduct = LiveBase.LicensedProducts.il(Key);
+          if (LiveBase.LicensedProducts.GetProducts().ContainsKey(Key))
+            lLicensedProduct = LiveBase.LicensedProducts[Key];
           else {
             lLicensedProduct = new LicensedProduct();
             lLicensedProduct.Name = lName;
             lLicensedProduct.Platform = lEdition;
 
-            LiveBase.LicensedProducts.im()[Key] = lLicensedProduct;
+            LiveBase.LicensedProducts.GetProducts()[Key] = lLicensedProduct;
           }
 
           var lLatestReleasedVersion = lProduct.Attribute("LatestVersion")?.Value.ToString();
@@ -205,7 +205,7 @@ namespace Licensing {
 
         // The download feed uses display names. This maps one back to the internal name so an
         // entry already cached under that name is reused instead of duplicated.
-        foreach (var bp in LiveBase.LicensedProducts.im()) {
+        foreach (var bp in LiveBase.LicensedProducts.GetProducts()) {
           if (bp.Value.DisplayName == lPlatform) {
             lNameInternal = bp.Value.Name;
             break;
@@ -216,16 +216,16 @@ namespace Licensing {
         var lKeyInternal = lNameInternal == null ? null : new LicenseCacheKeyPair<string, string>(lNameInternal, lPlatformInternal);
 
         LicensedProduct lLicensedProduct;
-        if (LiveBase.LicensedProducts.im().ContainsKey(lKey))
-          lLicensedProduct = LiveBase.LicensedProducts.il(lKey);
-        else if (lKeyInternal != null && LiveBase.LicensedProducts.im().ContainsKey(lKeyInternal))
-          lLicensedProduct = LiveBase.LicensedProducts.il(lKeyInternal);
+        if (LiveBase.LicensedProducts.GetProducts().ContainsKey(lKey))
+          lLicensedProduct = LiveBase.LicensedProducts[lKey];
+        else if (lKeyInternal != null && LiveBase.LicensedProducts.GetProducts().ContainsKey(lKeyInternal))
+          lLicensedProduct = LiveBase.LicensedProducts[lKeyInternal];
         else {
           lLicensedProduct = new LicensedProduct();
           lLicensedProduct.Name = lPlatform;
           lLicensedProduct.Platform = lPlatformInternal;
 
-          LiveBase.LicensedProducts.im()[lKey] = lLicensedProduct;
+          LiveBase.LicensedProducts.GetProducts()[lKey] = lLicensedProduct;
         }
 
         var Version = lProduct.Attribute("version")?.Value.ToString();
@@ -263,7 +263,7 @@ namespace Licensing {
 
     private static void CheckForUpdatesLocally() {
         // Recomputed from every cached product, so an earlier result is replaced, not combined.
-        Live.UpdatesAvailable = LiveBase.LicensedProducts.im().Values.Any(p => p.UpdateAvailable);
+        Live.UpdatesAvailable = LiveBase.LicensedProducts.GetProducts().Values.Any(p => p.UpdateAvailable);
     }
 
     private static void TriggerStatusChanged() {
@@ -319,7 +319,7 @@ namespace Licensing {
 
     private static void DownloadVersionInfo(Action aAction)
     {
-      var lUrl = String.Format("https://licensing.example" + VERSIONINFO_URL + "?name={0}&machine={1}&client={2}", HttpUtility.UrlEncode(LiveBase.AccountUsername), HttpUtility.UrlEncode(LiveBase.MachineID), HttpUtility.UrlEncode(LiveBase.ClientName));
+      var lUrl = String.Format(LiveBase.ServerUrl + VERSIONINFO_URL + "?name={0}&machine={1}&client={2}", HttpUtility.UrlEncode(LiveBase.AccountUsername), HttpUtility.UrlEncode(LiveBase.MachineID), HttpUtility.UrlEncode(LiveBase.ClientName));
       var lRequest = (HttpWebRequest)WebRequest.Create(new Uri(lUrl));
       using (var lResponse = (HttpWebResponse)lRequest.GetResponse()) {
         if (lResponse == null)
@@ -340,7 +340,7 @@ namespace Licensing {
 
     private static void DownloadDownloadsInfo(Action aAction)
     {
-        var lUrl = String.Format("https://licensing.example" + DOWNLOADS_URL + "?name={0}&token={1}&machine={2}&client={3}", HttpUtility.UrlEncode(LiveBase.AccountUsername), HttpUtility.UrlEncode(LiveBase.AccountToken), HttpUtility.UrlEncode(LiveBase.MachineID), HttpUtility.UrlEncode(LiveBase.ClientName));
+        var lUrl = String.Format(LiveBase.ServerUrl + DOWNLOADS_URL + "?name={0}&token={1}&machine={2}&client={3}", HttpUtility.UrlEncode(LiveBase.AccountUsername), HttpUtility.UrlEncode(LiveBase.AccountToken), HttpUtility.UrlEncode(LiveBase.MachineID), HttpUtility.UrlEncode(LiveBase.ClientName));
       var lRequest = (HttpWebRequest)WebRequest.Create(new Uri(lUrl));
       using (var lResponse = (HttpWebResponse)lRequest.GetResponse()) {
         if (lResponse == null)
@@ -355,6 +355,14 @@ namespace Licensing {
           aAction?.Invoke();
         }
       }
+    }
+
+    /// <summary>
+    /// Downloads the account's licences again, then checks for updates; aAction runs when the check has finished.
+    /// </summary>
+    public static void SynchronousRefreshLicensingAndUpdates(bool aShowLogin, Action aAction) {
+      Live.RedownloadLicenses(aShowLogin);
+      Check(false, aAction);
     }
 
     internal delegate void NotifyCallback();
@@ -506,7 +514,7 @@ namespace Licensing {
       if (lZzRSA.VerifyData(lPayload, lZzSHA256, lSignature)) {
         lPayloadString = Encoding.UTF8.GetString(lPayload);
 
-        lPayloadString = lPayloadString.Substring(lPayloadString.IndexOf('\r') + 1);
+        lPayloadString = lPayloadString.Substring(lPayloadString.IndexOf('\n') + 1);
       }
 
       return lPayloadString;

@@ -9,6 +9,7 @@ using System.IO;
 using System.Security.Cryptography;
 
 using BranoMex.Everwood.Live;
+using LicenseRecord = BranoMex.Everwood.Live.License;
 
 public static class LicenseChecker {
 	
@@ -34,7 +35,7 @@ public static class LicenseChecker {
 		var validationResult = LiveBase.ST.ConfirmService(aProduct.Name, matchPlatform, aGuid, 0, aVersion, aBeta, aBuildDate, false, out theLic);
 		Boolean result;
 		switch (validationResult) {
-			case ChoiceKind.vrTrial: {
+			case ChoiceKind.Trial: {
 				aTrial = true;
 				aProduct.Trial = true;
 				aProduct.Licensed = false;
@@ -50,7 +51,7 @@ public static class LicenseChecker {
 				result = true;
 				break;
 			}
-			case ChoiceKind.vrLicensed: {
+			case ChoiceKind.Full: {
 				aTrial = false;
 				result = true;
 				break;
@@ -142,9 +143,9 @@ public static class LicenseChecker {
 		try {
 			result = (Boolean)queryMethod.Invoke(sanctuary, arguments);
 		} catch (TargetInvocationException ex) {
-			MessageForm.Show("Sanctuary Error", ex.InnerException?.Message ?? ex.Message);
+			MessageForm.ShowMessage("Sanctuary Error", ex.InnerException?.Message ?? ex.Message);
 		} catch (Exception ex) {
-			MessageForm.Show("Sanctuary Error", ex.Message);
+			MessageForm.ShowMessage("Sanctuary Error", ex.Message);
 		}
 		// The first by-ref output from Q vetoes activation even when Q returned true. When Invoke
 		// throws, both outputs remain false and 0, so the result is a refusal.
@@ -155,9 +156,9 @@ public static class LicenseChecker {
 	}
 
 	static PriorityLevel ShowTrialAndLicenseDialogForProduct(LicensedProduct aProduct, Boolean aBeta = false) {
-		using var f0 = new TrialAndLicenseForm();
-		f0.SetProduct(aProduct, aBeta);
-		return f0.ShowDialogForm();
+		var f0 = new TrialAndLicenseForm();
+		f0.ShowProduct(aProduct, aBeta);
+		return f0.GetChoice();
 	}
 
 	static Boolean CheckSanctuaryForProduct(LicensedProduct aProduct, Boolean aQuiet) {
@@ -198,7 +199,7 @@ public static class LicenseChecker {
 		};
 		LicenseRecord license;
 		var validationResult = LiveBase.ST.ConfirmService(aProductName, matchPlatform, Guid.Empty, 0, 0, aIsBeta, DateTime.MinValue, false,out license);
-		if (validationResult == ChoiceKind.vrLicensed) {
+		if (validationResult == ChoiceKind.Full) {
 			if (license == null)
 				return 0;
 			aDate = license.FileEndDate;
@@ -267,12 +268,12 @@ public static class LicenseChecker {
 			// the start. An unrecognised result also loops, so the dialog is shown again.
 			switch (ShowTrialAndLicenseDialogForProduct(aProduct, aBeta)) {
 				case PriorityLevel.Cancel: return false;
-				case PriorityLevel.ContinueTrial: aTrial = true; return true;
-				case PriorityLevel.UpdateCheck: continue;
-				case PriorityLevel.LicenseFile: Live.ImportLicenseFromFile(); continue;
-				case PriorityLevel.Login: new LoginForm().ShowDialogForm(true); continue;
+				case PriorityLevel.Trial: aTrial = true; return true;
+				case PriorityLevel.LicenseServer: continue;
+				case PriorityLevel.ImportFromFile: Live.ImportLicenseFromFile(); continue;
+				case PriorityLevel.SignIn: new LoginForm().ShowDialogForm(true); continue;
 				case PriorityLevel.Redownload: Live.RedownloadLicenses(false); continue;
-				case PriorityLevel.SanctuaryLogin: {
+				case PriorityLevel.EmbarcaderoSerial: {
 					if (CheckSanctuaryForProduct(aProduct, false))
 						return true;
 					else

@@ -15,6 +15,8 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Web;
 using System.Runtime.InteropServices;
+using BranoMex.Everwood.Live;
+using LicenseRecord = BranoMex.Everwood.Live.License;
 
 namespace Licensing {
 	internal partial class LicenseManager
@@ -61,16 +63,16 @@ namespace Licensing {
 			{
 				fLastTrialPrompt = DateTime.UtcNow;
 				SaveLTP();
-				var xStatus = xTrialExpired ? LicenseStatus.TrialExpired : LicenseStatus.Trial;
+				var xStatus = xTrialExpired ? LicenseStatus.TrialExpired : LicenseStatus.TrialActive;
 				var xDlg = new LicenseDialogEventArgs(this, aLicense.ProductName, aGuid, aLicense.Edition, aMin, aMaj, aBeta, aBuildDate, xStatus, (aLicense.EndDate - xToday).Value.Days);
 				raise_OnLicenseDialogNeeded(this, xDlg);
 
 				switch (xDlg.Action)
 				{
-					case LicenseDialogAction.OK:
+					case LicenseDialogAction.Cancel:
 					return ConfirmResult.No;
 
-					case LicenseDialogAction.Buy:
+					case LicenseDialogAction.Confirm:
 					break;
 
 					case LicenseDialogAction.Download:
@@ -78,7 +80,7 @@ namespace Licensing {
 						return ConfirmResult.ReCheck;
 					break;
 
-					case LicenseDialogAction.LicenseFile:
+					case LicenseDialogAction.Import:
 					if (ImportFromFile(xDlg.Filename))
 						return ConfirmResult.ReCheck;
 					break;
@@ -108,7 +110,7 @@ namespace Licensing {
 			{
 				if (decision == LicenseStatus.Missing)
 				{
-					decision = (aLicense.SubscriptionEnd.GetValueOrDefault(DateTime.MaxValue) < aBuildDate) ? LicenseStatus.SubscriptionExpired : LicenseStatus.LicenseFileExpired;
+					decision = (aLicense.SubscriptionEnd.GetValueOrDefault(DateTime.MaxValue) < aBuildDate) ? LicenseStatus.SubExpired : LicenseStatus.FileExpired;
 					if (aLicense.EndDate.GetValueOrDefault(DateTime.MaxValue) < DateTime.UtcNow)
 						decision = LicenseStatus.TrialExpired;
 					else if ((aLicense.SubscriptionEnd.GetValueOrDefault(DateTime.MaxValue) >= aBuildDate) && (aLicense.FileEndDate >= aBuildDate))
@@ -123,10 +125,10 @@ namespace Licensing {
 				raise_OnLicenseDialogNeeded(this, xDlg);
 				switch (xDlg.Action)
 				{
-					case LicenseDialogAction.OK:
+					case LicenseDialogAction.Cancel:
 					return ConfirmResult.No;
 
-					case LicenseDialogAction.Buy:
+					case LicenseDialogAction.Confirm:
 					return ConfirmResult.No;
 
 					case LicenseDialogAction.Download:
@@ -134,7 +136,7 @@ namespace Licensing {
 						return ConfirmResult.ReCheck;
 					break;
 
-					case LicenseDialogAction.LicenseFile:
+					case LicenseDialogAction.Import:
 					if (ImportFromFile(xDlg.Filename))
 						return ConfirmResult.ReCheck;
 					break;
@@ -545,7 +547,7 @@ namespace Licensing {
 		public bool Download(string aUsername, string aPassword)
 		{
 			bool x;
-			WebRequest xURL = WebRequest.Create(string.Format("https://licensing.example/api/licenses?name={0}&password={1}", HttpUtility.UrlEncode(aUsername), HttpUtility.UrlEncode(aPassword)));
+			WebRequest xURL = WebRequest.Create(string.Format(LiveBase.ServerUrl + "/api/licenses?name={0}&password={1}", HttpUtility.UrlEncode(aUsername), HttpUtility.UrlEncode(aPassword)));
 			((HttpWebRequest)xURL).AllowAutoRedirect = true;
 			var xWReq = xURL.GetResponse();
 			try
@@ -598,7 +600,7 @@ namespace Licensing {
 					{
 						bool isOk;
 						if (xItm.ChkVersion(aMinVersion, aMajVersion) && (xItm.ProductName == aProductName))
-							isOk = (xItm.Edition == ModeKind.Any) || (aEdition == ModeKind.Any) || (xItm.Edition == aEdition);
+							isOk = (xItm.Edition == ModeKind.mkpAny) || (aEdition == ModeKind.mkpAny) || (xItm.Edition == aEdition);
 						else
 							isOk = false;
 						if (isOk)
@@ -631,23 +633,23 @@ namespace Licensing {
 						continue;
 						case ConfirmResult.Yes:
 						aInfo = xBest;
-						return (int)xBest.LicenseType == 1 ? ChoiceKind.Trial : ChoiceKind.Valid;
+						return (int)xBest.LicenseType == 1 ? ChoiceKind.Full : ChoiceKind.Trial;
 						default:
 						aInfo = null;
-						return ChoiceKind.Invalid;
+						return ChoiceKind.No;
 						}
 				}
 				if (!aShow)
-					return ChoiceKind.Invalid;
+					return ChoiceKind.No;
 				var xDlg = new LicenseDialogEventArgs(this, aProductName, aProductGuid, aEdition, aMinVersion, aMajVersion, aBeta, aBuildDate, LicenseStatus.Missing, 0);
 				raise_OnLicenseDialogNeeded(this, xDlg);
 				switch (xDlg.Action)
 				{
-					case LicenseDialogAction.OK:
-					return ChoiceKind.Invalid;
+					case LicenseDialogAction.Cancel:
+					return ChoiceKind.No;
 
-					case LicenseDialogAction.Buy:
-					return ChoiceKind.Invalid;
+					case LicenseDialogAction.Confirm:
+					return ChoiceKind.No;
 
 					case LicenseDialogAction.Retry:
 					LoadFromStore();
@@ -661,24 +663,24 @@ namespace Licensing {
 						LoadFromStore();
 						continue;
 					}
-					return ChoiceKind.Invalid;
+					return ChoiceKind.No;
 
-					case LicenseDialogAction.LicenseFile:
+					case LicenseDialogAction.Import:
 					{
 						xLoop = true;
 						if (!ImportFromFile(xDlg.Filename))
-							return ChoiceKind.Invalid;
+							return ChoiceKind.No;
 						LoadFromStore();
 						continue;
 					}
 					default:
-						return ChoiceKind.Invalid;
+						return ChoiceKind.No;
 
 			}
 
 		}
 
-		return ChoiceKind.Invalid;
+		return ChoiceKind.No;
 	}
 
 		public void DownloadLicenseForService(string aProductName, ModeKind aEdition, Guid aProductGuid, int aMinVersion, int aMajVersion, bool aBeta, DateTime aBuildDate)
@@ -693,7 +695,7 @@ namespace Licensing {
 					LoadFromStore();
 				break;
 
-				case LicenseDialogAction.LicenseFile:
+				case LicenseDialogAction.Import:
 				if (ImportFromFile(xDlg.Filename))
 					LoadFromStore();
 				break;

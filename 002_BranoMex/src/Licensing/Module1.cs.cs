@@ -165,20 +165,20 @@ namespace Licensing
         CodeOne = -32766,
         CodeTwo = -32765,
         CodeThree = -32764,
-        CodeFour = -32763,
+        CreatePersonal = -32763,
         CodeFive = -32762,
     }
     public enum PriorityLevel
     {
-        LevelZero = 0,
-        LevelOne = 1,
-        LevelTwo = 2,
-        LevelThree = 3,
-        LevelFour = 4,
-        LevelFive = 5,
-        LevelSix = 6,
+        Cancel = 0,
+        Trial = 1,
+        LicenseServer = 2,
+        ImportFromFile = 3,
+        SignIn = 4,
+        Redownload = 5,
+        EmbarcaderoSerial = 6,
     }
-    internal enum LicenseKind
+    internal enum LicenseType
     {
         Error = 0,
         Full = 1,
@@ -186,20 +186,20 @@ namespace Licensing
     }
     public enum ModeKind
     {
-        ModeZero = 0,
-        ModeOne = 1,
-        ModeTwo = 2,
-        ModeThree = 3,
-        ModeFour = 4,
-        ModeFive = 5,
-        ModeSix = 6,
+        mkpDotNet = 0,
+        mkpOSX = 1,
+        mkpDelphi = 2,
+        mkpCTee = 3,
+        mkpJava = 4,
+        mkpAny = 5,
+        mkpUnknown = 6,
     }
     public enum PhaseKind
     {
-        PhaseZero = 0,
-        PhaseOne = 1,
-        PhaseTwo = 2,
-        PhaseThree = 3,
+        NotStarted = 0,
+        Skipped = 1,
+        OK = 2,
+        Error = 3,
     }
     internal enum ConfirmResult
     {
@@ -207,12 +207,12 @@ namespace Licensing
         No = 1,
         ReCheck = 2,
     }
-    internal delegate void ChangeHandler(av aSender, au aEventArgs);
+    internal delegate void ChangeHandler(LicenseManager aSender, BranoMex.Everwood.Live.LicenseDialogEventArgs ea);
     public enum ChoiceKind
     {
-        ChoiceZero = 0,
-        ChoiceOne = 1,
-        ChoiceTwo = 2,
+        No = 0,
+        Full = 1,
+        Trial = 2,
     }
     internal enum LicenseStatus
     {
@@ -224,8 +224,9 @@ namespace Licensing
         ReleaseLicenseRequired = 5,
         Missing = 6,
         BetaExpired = 7,
+        Licensed = 8,
     }
-    internal enum DialogAction
+    internal enum LicenseDialogAction
     {
         Cancel = 0,
         Confirm = 1,
