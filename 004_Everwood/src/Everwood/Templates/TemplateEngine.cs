@@ -7,6 +7,7 @@ namespace Everwood.Templates {
 	using System.Runtime.CompilerServices;
 	using System.Windows.Forms;
 	using Borland.Studio.ToolsAPI;
+	using BranoMex.Everwood;
 	using Microsoft.Win32;
 
 	internal enum WizardKind : int {

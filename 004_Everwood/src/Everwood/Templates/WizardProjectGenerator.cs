@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Borland.Studio.ToolsAPI;
+using BranoMex.Everwood;
 
 namespace Everwood.Templates
 {

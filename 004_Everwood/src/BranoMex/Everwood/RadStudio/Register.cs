@@ -10,6 +10,21 @@ namespace BranoMex.Everwood.RadStudio
         private static bool fIdleCalled = false;
 
         /// <summary>
+        /// The package's registration entry, which the IDE calls when it loads the plug-in: the
+        /// gallery wizards of the registered template definitions, then the first-idle set-up.
+        /// </summary>
+        [Obfuscation(Exclude = true)]
+        public static void IDERegister()
+        {
+            var wizardService = (IOTAWizardService)BorlandIDE.GetService(typeof(IOTAWizardService));
+            foreach (var wizard in global::Everwood.Templates.WizardDefinitions.Execute())
+                wizardService.AddWizard(wizard);
+
+            var idleNotifier = (IOTAIdleNotifier)BorlandIDE.GetService(typeof(IOTAIdleNotifier));
+            idleNotifier.Idle += OnIdeIdle;
+        }
+
+        /// <summary>
         /// The handler removes itself on its first call. The flag stops any call that is already
         /// queued from running the setup twice.
         /// </summary>

@@ -14,7 +14,6 @@ namespace BranoMex.Everwood.RadStudio.Wizard
 
 	using BranoMex.Everwood.RadStudio.Wizard;
 	using global::Everwood.Templates;
-	using __nabfbd10daf8965c8860b3582;
 	using System.Windows.Forms;
 
 	[Obfuscation(Exclude = true, ApplyToMembers = false)]
@@ -181,7 +180,7 @@ namespace BranoMex.Everwood.RadStudio.Wizard
 				sf.ShowMe(null, "Loading template...");
 				try
 				{
-					wizard = __nabfbd10daf8965c8860b3582.Wizard.Create(new Dictionary<string, string>(16));
+					wizard = WizardBase.Create(new Dictionary<string, string>(16));
 					SetIdeInformation(wizard);
 					SetDefaultSettings(wizard);
 					SetCustomSettings(wizard);

@@ -1,0 +1,7 @@
+namespace BranoMex.Everwood.RadStudio.Wizard
+{
+    public partial class HostWindow
+    {
+        protected IWizardEngine fWizardEngine;
+    }
+}
