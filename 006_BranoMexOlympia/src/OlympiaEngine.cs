@@ -1029,9 +1029,9 @@ namespace BranoMex.Olympia
             {
                 //Check for events
                 List<KeyValuePair<Guid, Binary>> events = GetActiveEvents(sessions[i].ToString());
-                //If not events, bail
+                //If no events, go on with the next session
                 if ((events?.Count ?? 0) == 0)
-                    return;
+                    continue;
 
                 //Forward all events to new user
                 IOlympiaEvents targets =

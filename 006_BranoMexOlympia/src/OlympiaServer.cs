@@ -657,19 +657,5 @@ public class OlympiaUserSession : BranoMex.SDK.Types.ComplexType {
 }
 #endregion
 
-#region "OlympiaUserSession Activator"
-[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet=System.Runtime.InteropServices.CharSet.Auto)]
-[BranoMex.SDK.ActivatorAttribute()]
-public class OlympiaUserSession_Activator : BranoMex.SDK.TypeActivator {
-    
-    public OlympiaUserSession_Activator() {
-    }
-    
-    
-    public override object CreateInstance() {
-        return new OlympiaUserSession();
-    }
-}
-#endregion
 #endregion
 }
