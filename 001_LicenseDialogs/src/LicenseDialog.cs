@@ -11,6 +11,14 @@ namespace LicenseDialogs
 	using BranoMex.Everwood;
 	using System.Diagnostics;
 	using Microsoft.Win32;
+	using LicenseContext = BranoMex.Everwood.Live.LicenseDialogEventArgs;
+	using LicenseEntry = BranoMex.Everwood.Live.License;
+	using InvalidReason = Licensing.LicenseStatus;
+	using WizardAction = Licensing.LicenseDialogAction;
+	using CheckResult = Licensing.ChoiceKind;
+	using BundleEdition = Licensing.ModeKind;
+	using LicenseType = Licensing.LicenseType;
+	using AsyncRunner = Licensing.AsyncHelpers.DeferredAction;
 
 	partial class LicenseDialog : Form
     {
@@ -118,7 +126,7 @@ namespace LicenseDialogs
 					var x = new System.Collections.Generic.List<String>();
 					if (fInstance.Statement.Licenses != null)
 						foreach (var lic in fInstance.Statement.Licenses)
-							x.Add(String.Format("{0} {1} {2}", lic.ProductName, lic.Edition == BranoMex.Everwood.BundleEdition.C ? "for C" : lic.Edition == BranoMex.Everwood.BundleEdition.Delphi ? "for Delphi" : lic.Edition == BranoMex.Everwood.BundleEdition.DotNet ? "for .NET" : lic.Edition == BranoMex.Everwood.BundleEdition.Cocoa ? "for Xcode" : lic.Edition == BranoMex.Everwood.BundleEdition.Java ? "for Java" : null, lic.LicenseType != BranoMex.Everwood.LicenseType.Full ? "(Trial)" : ""));
+							x.Add(String.Format("{0} {1} {2}", lic.ProductName, lic.Edition == BundleEdition.mkpCTee ? "for C" : lic.Edition == BundleEdition.mkpDelphi ? "for Delphi" : lic.Edition == BundleEdition.mkpDotNet ? "for .NET" : lic.Edition == BundleEdition.mkpOSX ? "for Xcode" : lic.Edition == BundleEdition.mkpJava ? "for Java" : null, lic.LicenseType != LicenseType.Full ? "(Trial)" : ""));
 					// The list is sorted first and then Distinct drops exact repeats. Two
 					// identical full .NET licences show once. A null Licenses list leaves the
 					// label empty.
@@ -177,8 +185,8 @@ namespace LicenseDialogs
 				// MemoryStream must not be disposed.
 				dlg.pb_Top.Image = System.Drawing.Image.FromStream(new System.IO.MemoryStream(ImageResources.Header));
 
-                // Activate skips the reason page and opens the login page directly.
-                if (aArgs.Action == WizardAction.Activate)
+                // Download skips the reason page and opens the login page directly.
+                if (aArgs.Action == WizardAction.Download)
                     dlg.SwitchTo(1);
                 else
                 {
@@ -196,14 +204,14 @@ namespace LicenseDialogs
 							dlg.lbFailText.Text = string.Format("\r\nIt will allow evaulation of the full functionality of {0} for a limited amount of time. Your trial license will expire in {1} days.", aArgs.ProductName, aArgs.DaysLeft);
 							break;
 
-						case InvalidReason.LicenseExpired:
+						case InvalidReason.SubExpired:
 							dlg.CancelButton = dlg.btnCancel;
 							dlg.pbImage.Image = Image.FromStream(new System.IO.MemoryStream(ImageResources.BrokenLicense64));
 							dlg.lbFailTextHeader.Text = string.Format("We're sorry, but your subscription for {0} has expired.", aArgs.ProductName);
 							dlg.lbFailText.Text = string.Format("\r\nYou can still use the {0} builds released while your subscription was current, but builds released since then cannot be used. We hope you will consider purchasing a subscription extension from our website\r\nIf you already have a subscription extension, click one of the buttons below to obtain your license.", aArgs.ProductName);
 							break;
 
-						case InvalidReason.BuildExpired:
+						case InvalidReason.FileExpired:
 							dlg.CancelButton = dlg.btnCancel;
 							dlg.pbImage.Image = Image.FromStream(new System.IO.MemoryStream(ImageResources.BrokenLicense64));
 							dlg.lbFailTextHeader.Text = string.Format("We're sorry, but the license file for {0} has expired.", aArgs.ProductName);
@@ -217,7 +225,7 @@ namespace LicenseDialogs
 							dlg.lbFailText.Text = string.Format("\r\nBeta products expire when the end of a subscription license is reached. You can still use the {0} release builds while your subscription was current, but builds released since then cannot be used. We hope you will consider purchasing a subscription extension from our website\r\nIf you already have a subscription extension, click one of the buttons below to obtain your license.", aArgs.ProductName);
 							break;
 
-						case InvalidReason.LicenseNotFound:
+						case InvalidReason.Missing:
 							dlg.CancelButton = dlg.btnCancel;
 							dlg.pbImage.Image = Image.FromStream(new System.IO.MemoryStream(ImageResources.BrokenLicense64));
 							dlg.lbFailTextHeader.Text = string.Format("We're sorry, but the license file for {0} cannot be found.", aArgs.ProductName);
@@ -226,13 +234,13 @@ namespace LicenseDialogs
 
 						// No header text is set here, so it keeps the designer text. ProductName
 						// has no placeholder in this format and is ignored.
-						case InvalidReason.BetaRequired:
+						case InvalidReason.BetaLicenseRequired:
 							dlg.CancelButton = dlg.btnCancel;
 							dlg.pbImage.Image = Image.FromStream(new System.IO.MemoryStream(ImageResources.BrokenLicense64));
 							dlg.lbFailText.Text = string.Format("The product you've installed is a beta product and requires a beta license to run. Contact sales@vendor.example to get access to this beta. \r\n\r\nIf you already have a beta license, click one of the buttons below to obtain your license.", aArgs.ProductName);
 							break;
 
-						case InvalidReason.NonBetaRequired:
+						case InvalidReason.ReleaseLicenseRequired:
 							dlg.CancelButton = dlg.btnCancel;
 							dlg.pbImage.Image = Image.FromStream(new System.IO.MemoryStream(ImageResources.BrokenLicense64));
 							dlg.lbFailText.Text = string.Format("The product you've installed is a release version and requires a full license to run, while your license only allows access to the beta versions. If you think this is wrong, contact sales@vendor.example.\r\n\r\nIf you already have a full license, click one of the buttons below to obtain your license.", aArgs.ProductName);
@@ -270,14 +278,14 @@ namespace LicenseDialogs
             if (dlgOpen.ShowDialog() == DialogResult.OK)
             {
                 // Import errors are ignored on purpose. ConfirmService below decides the page from
-                // whatever the statement now holds: OK goes to page 5, anything else to page 3.
+                // whatever the statement now holds: No goes to page 5, anything else to page 3.
                 try
                 {
                     fInstance.Statement.ImportFromFile(dlgOpen.FileName);
                 }
                 catch { }
                 LicenseEntry s;
-                if (fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.OK)
+                if (fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.No)
                     SwitchTo(5);
                 else
                     SwitchTo(3, true);
@@ -329,9 +337,9 @@ namespace LicenseDialogs
                     {
 						LicenseEntry s;
 						// The portal check is skipped when the product name is exactly this
-						// string. Otherwise an OK result from ConfirmService shows page 5 even if
+						// string. Otherwise a No result from ConfirmService shows page 5 even if
 						// the dialog has been hidden.
-						if (fInstance.ProductName != "BranoMex Software" && fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.OK)
+						if (fInstance.ProductName != "BranoMex Software" && fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.No)
 							SwitchTo(5);
 						else if (Visible)
                         {
@@ -340,7 +348,7 @@ namespace LicenseDialogs
 							if (cbCloseWhenDone.Checked)
 								btn_Ok_Click(null, null);
 							else
-								SwitchTo(3, true);
+								SwitchTo(3);
 						}
 					}));
                 }
