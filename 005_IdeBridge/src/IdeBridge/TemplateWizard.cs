@@ -5,13 +5,13 @@ using System.Runtime.InteropServices;
 namespace IdeBridge
 {
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    internal class ProjectItemComparer : IComparer<ProjectItems2.ProjectItem2>
+    internal class ProjectItemComparer : IComparer<Everwood.Templates.IProjectItem>
     {
         /// <summary>
         /// Order is item kind, then path (culture-sensitive, case-sensitive compare), then designer
         /// flag, then resx flag, then name ignoring case.
         /// </summary>
-        public int Compare(ProjectItems2.ProjectItem2 x, ProjectItems2.ProjectItem2 y)
+        public int Compare(Everwood.Templates.IProjectItem x, Everwood.Templates.IProjectItem y)
         {
             int result = (int)x.ItemType - (int)y.ItemType;
             if (result != 0) return result;

@@ -57,7 +57,7 @@ namespace BranoMex.Everwood.VisualStudio {
 				if (IdeServices.Instance == null) {
 					// The constructor assigns IdeServices.Instance itself, so the result of new is
 					// not kept.
-					new VisualStudioServices(this, dte);
+					new IdeBridge.VisualStudioServices(this, dte);
 					IdeServices.Instance.Initialized();
 				} else return;
 			} catch (IdeInitializationException) {
@@ -76,11 +76,11 @@ namespace BranoMex.Everwood.VisualStudio {
 			// than "internet pack" (case-insensitive). An empty or null product list leaves it
 			// out.
 			bool hasStore = false;
-			var products = ProjectItems2.ProductCatalog.GetCurrent().GetInstalledProducts();
+			var products = LiveBase.LicensedProducts.GetProducts().Values.Where(p => p.Installed);
 			if (products != null)
 				foreach (var prod in products)
 					if (
-						Array.IndexOf(new string[] { "internet pack" }, prod.GetName().ToLower()) == -1
+						Array.IndexOf(new string[] { "internet pack" }, prod.Name.ToLower()) == -1
 					) {
 						hasStore = true;
 						break;

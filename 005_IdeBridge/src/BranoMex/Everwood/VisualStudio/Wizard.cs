@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Interop;
 using System.Xml;
+using BranoMex.Everwood.RadStudio.Wizard;
 using EnvDTE;
 using IdeBridge;
 using Microsoft.VisualStudio;
@@ -27,7 +28,9 @@ namespace BranoMex.Everwood.VisualStudio {
 	public partial class Wizard : IWizard {
 		private const string IDE_NAME = "Visual Studio";
 		private const string IDE_CODE = "VS";
-		private HostWindow fWizardForm;
+		// Held as object: HostWindow is a WPF window, and a field of its type would keep the wizard
+		// from loading where WPF is absent.
+		private object fWizardForm;
 		private string fIdeName;
 		private int fIdeVersion;
 		private IDictionary<string, string> fReplacementsDictionary;
@@ -328,14 +331,20 @@ namespace BranoMex.Everwood.VisualStudio {
 
 		private bool ShowWizard(object automationObject) {
 			if (!fWizardEngine.CheckLicense()) return false;
-			fWizardForm = new HostWindow(fWizardEngine);
+			return ShowHostWindow(automationObject);
+		}
+
+		// Kept apart from the licence check: the WPF window is loaded only when this method runs.
+		private bool ShowHostWindow(object automationObject) {
+			var wizardForm = new HostWindow(fWizardEngine);
+			fWizardForm = wizardForm;
 			var dte = automationObject as _DTE;
 			if (dte != null) {
-				var helper = new WindowInteropHelper(fWizardForm);
-				helper.Owner = new IntPtr(dte.MainWindow.HWnd);
+				var helper = new WindowInteropHelper(wizardForm);
+				helper.Owner = (IntPtr)dte.MainWindow.HWnd;
 			}
-			ElementHost.EnableModelessKeyboardInterop(fWizardForm);
-			return fWizardForm.ShowDialog() == true;
+			ElementHost.EnableModelessKeyboardInterop(wizardForm);
+			return wizardForm.ShowDialog() == true;
 		}
 
 		private void ShowStatusForm() {
