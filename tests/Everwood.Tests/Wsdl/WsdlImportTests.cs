@@ -71,7 +71,7 @@ namespace Everwood.Tests.Wsdl
         }
 
         [Fact]
-        public void ImportWsdl_MergesWsdlImportsAndResolvesChoiceBranches()
+        public void ImportWsdl_MergesWsdlImportsPrefersSoap12AndResolvesChoiceBranches()
         {
             // shop.wsdl holds only bindings and the service; shop-types.wsdl (which imports
             // shop.wsdl back) holds the schema, messages and port type in another namespace.
@@ -79,15 +79,13 @@ namespace Everwood.Tests.Wsdl
 
             Assert.Equal(new[] { "GetPrice_1:Integer:In", "ByCode:UTF8String:In", "GetPriceResult:Double:Result" },
                 Entities(rodl, "//Operation[@Name='GetPrice']/Parameters/Parameter"));
+            Assert.Equal(new[] { "Shop" }, Entities(rodl, "/Library/Services/Service"));
+            Assert.Equal("1.2", Attribute(rodl, "/Library/Services/Service", "Version"));
         }
 
         [Fact]
-        public void ImportWsdl_PrefersTheSoap12PortOrImportsEveryPort()
+        public void ImportWsdl_AllBindings_ImportsEveryPortAsAService()
         {
-            var preferred = Import("shop.wsdl", nillableWrappers: true);
-            Assert.Equal(new[] { "Shop" }, Entities(preferred, "/Library/Services/Service"));
-            Assert.Equal("1.2", Attribute(preferred, "/Library/Services/Service", "Version"));
-
             var all = Import("shop.wsdl", nillableWrappers: true, allBindings: true);
             Assert.Equal(new[] { "ShopSoap", "ShopSoap12" }, Entities(all, "/Library/Services/Service"));
             Assert.Equal("ShopSoapLibrary", all.DocumentElement.GetAttribute("Name"));
