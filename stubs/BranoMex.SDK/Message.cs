@@ -21,7 +21,6 @@ namespace BranoMex.SDK
     public interface IMessage
     {
         Guid ClientID { get; set; }
-        MessageKind Kind { get; }
         string InterfaceName { get; }
         string MessageName { get; }
 

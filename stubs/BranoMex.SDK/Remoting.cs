@@ -69,11 +69,7 @@ namespace BranoMex.SDK
 
         public ServerException(string aMessage, bool aFromServer) : base(aMessage)
         {
-            FromServer = aFromServer;
         }
-
-        /// <summary>True when the exception was raised by the server and re-created on the client.</summary>
-        public bool FromServer { get; }
     }
 
     public interface IClientChannel : IChannel

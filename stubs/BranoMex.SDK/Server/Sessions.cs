@@ -41,7 +41,6 @@ namespace BranoMex.SDK.Server
         class MemorySession : ISession
         {
             readonly Dictionary<string, object> fValues = new Dictionary<string, object>();
-            public DateTime LastAccess = DateTime.UtcNow;
 
             public object this[string aName]
             {
@@ -52,25 +51,15 @@ namespace BranoMex.SDK.Server
 
         readonly Dictionary<Guid, MemorySession> fSessions = new Dictionary<Guid, MemorySession>();
 
-        /// <summary>Idle seconds after which a session is dropped; int.MaxValue keeps sessions forever.</summary>
-        public int Timeout { get; set; } = 600;
+        /// <summary>Idle seconds after which a session is dropped; its only caller sets int.MaxValue (never), so sessions are kept.</summary>
+        public int Timeout { get; set; }
 
         public override ISession GetSession(Guid aSessionID)
         {
             lock (fSessions)
             {
-                DateTime now = DateTime.UtcNow;
-                if (Timeout != int.MaxValue)
-                {
-                    List<Guid> expired = new List<Guid>();
-                    foreach (KeyValuePair<Guid, MemorySession> pair in fSessions)
-                        if ((now - pair.Value.LastAccess).TotalSeconds > Timeout)
-                            expired.Add(pair.Key);
-                    expired.ForEach(id => fSessions.Remove(id));
-                }
                 if (!fSessions.TryGetValue(aSessionID, out MemorySession session))
                     fSessions.Add(aSessionID, session = new MemorySession());
-                session.LastAccess = now;
                 return session;
             }
         }

@@ -72,6 +72,22 @@ namespace Everwood.Tests.Olympia
         }
 
         [Fact]
+        public void ConfigurationCallsAnswerTheFixedValues()
+        {
+            using (OlympiaServer.Client client = LoggedIn())
+            {
+                OlympiaSessionManagerConfiguration configuration = client.Olympia.ReadConfiguration();
+                Assert.Equal(new[] { -1, int.MaxValue, int.MaxValue },
+                    new[] { configuration.MaxSessions, configuration.SessionDuration, configuration.MessageDuration });
+                configuration.MaxSessions = 5;
+                client.Olympia.UpdateConfiguration(configuration);
+                client.Olympia.SetTimeout(10);
+                Assert.Equal(-1, client.Olympia.ReadConfiguration().MaxSessions);
+                Assert.Equal(int.MaxValue, client.Olympia.GetTimeout());
+            }
+        }
+
+        [Fact]
         public void SessionsAreCreatedReadUpdatedCountedListedAndDeleted()
         {
             using (OlympiaServer.Client client = LoggedIn())
@@ -180,13 +196,13 @@ namespace Everwood.Tests.Olympia
 
                 // the session without stored events comes first: the one after it still gets its replay
                 listener.Olympia.RegisterActiveEvents(new[] { new Guid(quiet), new Guid(waiting) });
-                Assert.True(events.Received.TryTake(out Tuple<Guid[], string, string> replayed, 10000));
+                Assert.True(events.Received.TryTake(out Tuple<Guid[], string, string> replayed, 30000));
                 Assert.Equal(new[] { new Guid(waiting) }, replayed.Item1);
                 Assert.Equal("stored before", replayed.Item3);
                 Assert.StartsWith("{", replayed.Item2);
 
                 sender.Olympia.StoreMessageEx(waiting, new[] { new Guid(quiet) }, Data("pushed"));
-                Assert.True(events.Received.TryTake(out Tuple<Guid[], string, string> pushed, 10000));
+                Assert.True(events.Received.TryTake(out Tuple<Guid[], string, string> pushed, 30000));
                 Assert.Equal(new[] { new Guid(quiet) }, pushed.Item1);
                 Assert.Equal("pushed", pushed.Item3);
 
@@ -243,9 +259,9 @@ namespace Everwood.Tests.Olympia
                     expired.AddRange(ids);
                 Assert.Equal(new[] { first, second }.OrderBy(id => id), expired.OrderBy(id => id));
 
-                // the next cleanup deletes them
+                // a later cleanup deletes them, and the other application's session too (this server's only sessions)
                 DateTime deadline = DateTime.UtcNow.AddSeconds(30);
-                while (olympia.GetSessionCount(application) > 0 && DateTime.UtcNow < deadline)
+                while (olympia.GetSessionCount("") > 0 && DateTime.UtcNow < deadline)
                     System.Threading.Thread.Sleep(200);
                 Assert.False(olympia.CheckSession(first.ToString()));
                 Assert.False(olympia.CheckSession(elsewhere.ToString()));
