@@ -15,9 +15,6 @@ namespace LicenseDialogs
 	using LicenseEntry = BranoMex.Everwood.Live.License;
 	using InvalidReason = Licensing.LicenseStatus;
 	using WizardAction = Licensing.LicenseDialogAction;
-	using CheckResult = Licensing.ChoiceKind;
-	using BundleEdition = Licensing.ModeKind;
-	using LicenseType = Licensing.LicenseType;
 	using AsyncRunner = Licensing.AsyncHelpers.DeferredAction;
 
 	partial class LicenseDialog : Form
@@ -126,7 +123,7 @@ namespace LicenseDialogs
 					var x = new System.Collections.Generic.List<String>();
 					if (fInstance.Statement.Licenses != null)
 						foreach (var lic in fInstance.Statement.Licenses)
-							x.Add(String.Format("{0} {1} {2}", lic.ProductName, lic.Edition == BundleEdition.mkpCTee ? "for C" : lic.Edition == BundleEdition.mkpDelphi ? "for Delphi" : lic.Edition == BundleEdition.mkpDotNet ? "for .NET" : lic.Edition == BundleEdition.mkpOSX ? "for Xcode" : lic.Edition == BundleEdition.mkpJava ? "for Java" : null, lic.LicenseType != LicenseType.Full ? "(Trial)" : ""));
+							x.Add(String.Format("{0} {1} {2}", lic.ProductName, lic.Edition == Licensing.ModeKind.mkpCTee ? "for C" : lic.Edition == Licensing.ModeKind.mkpDelphi ? "for Delphi" : lic.Edition == Licensing.ModeKind.mkpDotNet ? "for .NET" : lic.Edition == Licensing.ModeKind.mkpOSX ? "for Xcode" : lic.Edition == Licensing.ModeKind.mkpJava ? "for Java" : null, lic.LicenseType != Licensing.LicenseType.Full ? "(Trial)" : ""));
 					// The list is sorted first and then Distinct drops exact repeats. Two
 					// identical full .NET licences show once. A null Licenses list leaves the
 					// label empty.
@@ -285,7 +282,7 @@ namespace LicenseDialogs
                 }
                 catch { }
                 LicenseEntry s;
-                if (fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.No)
+                if (fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == Licensing.ChoiceKind.No)
                     SwitchTo(5);
                 else
                     SwitchTo(3, true);
@@ -339,7 +336,7 @@ namespace LicenseDialogs
 						// The portal check is skipped when the product name is exactly this
 						// string. Otherwise a No result from ConfirmService shows page 5 even if
 						// the dialog has been hidden.
-						if (fInstance.ProductName != "BranoMex Software" && fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == CheckResult.No)
+						if (fInstance.ProductName != "BranoMex Software" && fInstance.Statement.ConfirmService(fInstance.ProductName, fInstance.Edition, fInstance.ProductGuid, fInstance.MinorVersion, fInstance.MajorVersion, fInstance.Beta, fInstance.BuildDate, false, out s) == Licensing.ChoiceKind.No)
 							SwitchTo(5);
 						else if (Visible)
                         {

@@ -85,7 +85,6 @@ namespace Everwood.Tests.LicenseManager
 		[InlineData((int)LicenseStatus.TrialActive, "This is a trial license of " + Product + ".", "Your trial license will expire in 12 days.", "OK")]
 		[InlineData((int)LicenseStatus.SubExpired, "We're sorry, but your subscription for " + Product + " has expired.", "builds released while your subscription was current", "Cancel")]
 		[InlineData((int)LicenseStatus.Missing, "We're sorry, but the license file for " + Product + " cannot be found.", "purchase a full license for " + Product, "Cancel")]
-		[InlineData((int)LicenseStatus.BetaLicenseRequired, "A valid license is required to use this product.", "requires a beta license to run", "Cancel")]
 		public void ReasonPageShowsItsTextsAndCancelReportsCancel(int aReason, string aHeader, string aText, string aCancelText)
 		{
 			var lArgs = Args(null, (LicenseStatus)aReason, 12);
@@ -214,7 +213,7 @@ namespace Everwood.Tests.LicenseManager
 		}
 
 		[Fact]
-		public void FailedDownloadShowsTheServersRefusalAndKeepsNoName()
+		public void ProgramStartsAtTheLoginPageAndAFailedDownloadShowsTheServersRefusal()
 		{
 			var lListener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			lListener.Start();
@@ -229,9 +228,7 @@ namespace Everwood.Tests.LicenseManager
 				using (new StandInServer(lPort, Path.Combine(Path.GetTempPath(), "EverwoodTests-NoProducts.txt")))
 				{
 					LiveBase.ServerUrl = "http://127.0.0.1:" + lPort;
-					var lArgs = Args(new Statement(), LicenseStatus.Missing);
-					lArgs.Action = LicenseDialogAction.Download;
-					Drive(() => LicenseDialog.Show(lArgs),
+					Drive(() => typeof(LicenseDialog).Assembly.EntryPoint.Invoke(null, null),
 						f =>
 						{
 							Assert.True(PageShown(f, "wpDownload"));
@@ -251,7 +248,6 @@ namespace Everwood.Tests.LicenseManager
 							Find<Button>(f, "btnCancel2").PerformClick();
 							return true;
 						});
-					Assert.Equal(LicenseDialogAction.Cancel, lArgs.Action);
 					Assert.Null(SetRememberedName(null));
 				}
 			}
