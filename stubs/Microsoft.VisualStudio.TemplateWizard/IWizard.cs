@@ -10,9 +10,7 @@ namespace Microsoft.VisualStudio.TemplateWizard
     /// <summary>What the IDE is expanding when it calls the wizard.</summary>
     public enum WizardRunKind
     {
-        AsNewItem = 1,
-        AsNewProject = 2,
-        AsMultiProject = 3
+        AsNewProject
     }
 
     /// <summary>The calls a template wizard gets from the IDE, in this order: RunStarted, then per

@@ -4,7 +4,6 @@
 // items, the solution (open, save, close, add a project from a template) and projects and project
 // items that write to disk. Any other member throws NotImplementedException.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -40,13 +39,10 @@ namespace VisualStudioHost
         /// <summary>The DTE version string, e.g. "15.0" for Visual Studio 2017.</summary>
         public string Version { get; }
 
-        public IntPtr MainWindowHandle { get; set; }
+        public IntPtr MainWindowHandle { get; }
 
         /// <summary>The solution file that is open, "" when there is none.</summary>
         public string SolutionFile { get { return fSolutionFile; } }
-
-        /// <summary>The projects of the open solution.</summary>
-        public IList<Project> Projects { get { return fProjects; } }
 
         /// <summary>The toolbox: tab name to the names of its items.</summary>
         public IDictionary<string, List<string>> ToolboxTabs { get; } = new Dictionary<string, List<string>>();
@@ -101,19 +97,14 @@ namespace VisualStudioHost
                 ("Open", a => { OpenSolution((string)a[0]); return null; }),
                 ("SaveAs", a => { SaveSolution((string)a[0]); return null; }),
                 ("Close", a => { fProjects.Clear(); fSolutionFile = string.Empty; return null; }),
-                ("AddFromTemplate", a => AddFromTemplate((string)a[0], (string)a[1], (string)a[2], (bool)a[3])));
+                ("AddFromTemplate", a => AddFromTemplate((string)a[0], (string)a[1], (string)a[2])));
         }
 
         /// <summary>
         /// Copies the template's project file into the destination folder under the project's name.
         /// </summary>
-        private Project AddFromTemplate(string templateFile, string destination, string projectName, bool exclusive)
+        private Project AddFromTemplate(string templateFile, string destination, string projectName)
         {
-            if (exclusive)
-            {
-                fProjects.Clear();
-                fSolutionFile = string.Empty;
-            }
             Directory.CreateDirectory(destination);
             var projectFile = Path.Combine(destination, projectName + Path.GetExtension(templateFile));
             File.Copy(templateFile, projectFile);
