@@ -16,7 +16,6 @@ namespace BranoMex.Everwood.Live
         public License(String aOrigin, DateTime aFileStart, DateTime aFileEnd, String[] aLines)
         {
             OriginalFilename = aOrigin;
-            FileStartDate = aFileStart;
             FileEndDate = aFileEnd;
             foreach (var lLine in aLines)
             {
@@ -50,7 +49,6 @@ namespace BranoMex.Everwood.Live
             AllowFinal = true;
             LicenseType = LicenseType.Trial;
             EndDate = aEnd;
-            FileStartDate = DateTime.UtcNow;
             FileEndDate = aEnd;
             DefaultTrial = true;
         }
@@ -59,7 +57,6 @@ namespace BranoMex.Everwood.Live
         public ModeKind Edition { get; private set; }
         public LicenseType LicenseType { get; private set; }
         public DateTime? EndDate { get; private set; }
-        public DateTime FileStartDate { get; private set; }
         public DateTime FileEndDate { get; private set; }
         public DateTime? SubscriptionEnd { get; private set; }
         public bool AllowBeta { get; private set; }

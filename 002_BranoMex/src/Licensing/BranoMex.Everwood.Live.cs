@@ -449,7 +449,7 @@ namespace Licensing {
         var lBytes = new byte[64];
         lRandomNumberGenerator.GetBytes(lBytes);
         // Prepends 64 random bytes as 88 base64 characters plus CRLF, so signing the same text
-        // twice gives different signed data. Verify strips this prefix up to the first '\r'.
+        // twice gives different signed data. Verify strips this prefix up to the first '\n'.
         s = Convert.ToBase64String(lBytes)+"\r\n" + s;
       }
       

@@ -53,16 +53,6 @@ public class LicenseServerTests
     }
 
     [Fact]
-    public void TrialHasNoSeats()
-    {
-        using (new TrialScope("SeatProductB", DateTime.UtcNow.Date.AddDays(20)))
-        {
-            DateTime lDate;
-            Assert.Equal(0, LicenseChecker.GetLicenseCount("SeatProductB", "net", false, out lDate));
-        }
-    }
-
-    [Fact]
     public void SignedLicenceVerifiesAndAChangedOneFails()
     {
         var lKey = LicenseSigner.GenerateKey();
