@@ -39,9 +39,7 @@ namespace Borland.Studio.ToolsAPI
 
     public enum OTAMenuItemLocation
     {
-        otamlBefore,
-        otamlAfter,
-        otamlChild
+        otamlBefore
     }
 
     public interface IOTAMenuItem
@@ -80,7 +78,6 @@ namespace Borland.Studio.ToolsAPI
 
     public interface IOTAGalleryCategory
     {
-        string IDString { get; }
         string DisplayName { get; }
     }
 

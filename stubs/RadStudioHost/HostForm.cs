@@ -65,7 +65,7 @@ namespace RadStudioHost
             Controls.Add(fMenu);
             MainMenuStrip = fMenu;
 
-            fCategories[OTAGalleryCategories.sCategoryDelphiNew] = new GalleryCategory(OTAGalleryCategories.sCategoryDelphiNew, "Delphi Projects", null);
+            fCategories[OTAGalleryCategories.sCategoryDelphiNew] = new GalleryCategory("Delphi Projects");
         }
 
         private static Control Framed(string caption, Control content)
@@ -147,13 +147,8 @@ namespace RadStudioHost
                 throw new ArgumentException("No menu item " + destinationName, "destinationName");
             ToolStripItem item = text == "-" ? (ToolStripItem)new ToolStripSeparator() : new ToolStripMenuItem(text);
             item.Name = name;
-            if (location == OTAMenuItemLocation.otamlChild)
-                destination.DropDownItems.Add(item);
-            else
-            {
-                var siblings = ((ToolStripDropDownItem)destination.OwnerItem).DropDownItems;
-                siblings.Insert(siblings.IndexOf(destination) + (location == OTAMenuItemLocation.otamlAfter ? 1 : 0), item);
-            }
+            var siblings = ((ToolStripDropDownItem)destination.OwnerItem).DropDownItems;
+            siblings.Insert(siblings.IndexOf(destination), item);
             Log("IDE", "Menu: " + destination.OwnerItem.Text.Replace("&", "") + " / " + text);
             return new MenuItem(item);
         }
@@ -193,7 +188,7 @@ namespace RadStudioHost
 
         public IOTAGalleryCategory AddCategory(IOTAGalleryCategory parentCategory, string idString, string displayName, IntPtr iconHandle)
         {
-            var category = new GalleryCategory(idString, displayName, parentCategory);
+            var category = new GalleryCategory(displayName);
             fCategories[idString] = category;
             return category;
         }
@@ -316,16 +311,12 @@ namespace RadStudioHost
 
         private sealed class GalleryCategory : IOTAGalleryCategory
         {
-            public GalleryCategory(string idString, string displayName, IOTAGalleryCategory parent)
+            public GalleryCategory(string displayName)
             {
-                IDString = idString;
                 DisplayName = displayName;
-                Parent = parent;
             }
 
-            public string IDString { get; private set; }
             public string DisplayName { get; private set; }
-            public IOTAGalleryCategory Parent { get; private set; }
         }
 
         private sealed class MessageGroup : IOTAMessageGroup

@@ -42,7 +42,6 @@ namespace Everwood.Tests.Ide
 
         public IOTAGalleryCategory FindCategory(string idString) => this;
         public IOTAGalleryCategory AddCategory(IOTAGalleryCategory parentCategory, string idString, string displayName, IntPtr iconHandle) => this;
-        public string IDString => "Tests";
         public string DisplayName => "Tests";
         public string Name => "Tests";
 

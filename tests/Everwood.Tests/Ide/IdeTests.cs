@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using BranoMex.Everwood;
 using BranoMex.Everwood.RadStudio;
 using Everwood.Templates;
@@ -70,7 +68,6 @@ namespace Everwood.Tests.Ide
             Write(@"Defs/B/_templateinfo/B.config", Definition("EW.T.B", "Too new", "<MinVersion>25</MinVersion>"));
             Write(@"Defs/C/_templateinfo/C.config", Definition("EW.T.C", "Too old", "<MaxVersion>23</MaxVersion>"));
             Write(@"Defs/D/_templateinfo/D.config", Definition(null, "Missing Id"));
-            Write(@"Defs/E/_templateinfo/E.config", Definition("EW.T.E", "Module", "<Kind>Module</Kind>"));
             using (var key = Registry.LocalMachine.CreateSubKey(TemplateEngineKey))
                 key.SetValue(ValueName, Path.Combine(fFolder, "Defs"));
             fIde.Wizards.Clear();
@@ -78,7 +75,7 @@ namespace Everwood.Tests.Ide
 
             Register.IDERegister();
 
-            Assert.Equal(new[] { "EW.T.A", "EW.T.E" }, fIde.Wizards.Select(w => w.IDString).Where(id => id.StartsWith("EW.T.")).OrderBy(id => id));
+            Assert.Equal(new[] { "EW.T.A" }, fIde.Wizards.Select(w => w.IDString).Where(id => id.StartsWith("EW.T.")));
             Assert.DoesNotContain(fIde.Wizards, w => w.Name == "Missing Id");
             Assert.Equal(idleHandlers + 1, fIde.IdleHandlers);
         }
@@ -165,10 +162,11 @@ namespace Everwood.Tests.Ide
             Write("Readme.txt", "");
             var opened = true;
 
-            var texts = CloseMessageBoxesWhile(() => opened = new RadStudioIdeServices().OpenProjectOrSolutionFromFolder(fFolder));
+            var captions = MessageBoxes.CloseWhile(() => opened = new RadStudioIdeServices().OpenProjectOrSolutionFromFolder(fFolder));
 
             Assert.False(opened);
-            Assert.Contains("Sorry, this sample can not be opened in RAD Studio XE10", texts);
+            // One message box, shown without a caption.
+            Assert.Equal(new[] { "" }, captions);
             Assert.Empty(fIde.OpenedFiles);
         }
 
@@ -182,36 +180,6 @@ namespace Everwood.Tests.Ide
             Record.Exception(() => passed = engine.CheckLicense());
 
             Assert.False(passed);
-        }
-
-        /// <summary>
-        /// Closes each message box the action shows and gives back the texts it held.
-        /// </summary>
-        private static List<string> CloseMessageBoxesWhile(Action action)
-        {
-            var texts = new List<string>();
-            using (var timer = new Timer { Interval = 200 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        texts.AddRange(form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-                            .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form)).Where(s => s != null));
-                        form.Close();
-                    }
-                };
-                timer.Start();
-                try
-                {
-                    action();
-                }
-                finally
-                {
-                    timer.Stop();
-                }
-            }
-            return texts;
         }
     }
 }

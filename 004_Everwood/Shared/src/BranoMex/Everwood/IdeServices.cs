@@ -57,17 +57,7 @@ namespace BranoMex.Everwood
                 return;
             var assemblies = new RegistryService().ReadRegistryKeyValues<string>(String.Format(ToolboxKey, IdeNameEx));
             foreach (var entry in assemblies)
-            {
-                try
-                {
-                    InstallAssemblyIntoPalette(Assembly.LoadFrom(entry.Value), entry.Key, message => Trace.WriteLine(message));
-                }
-                catch (Exception e)
-                {
-                    // One assembly that cannot be loaded does not stop the others.
-                    Trace.WriteLine(String.Format("Cannot install {0}: {1}", entry.Value, e.Message));
-                }
-            }
+                InstallAssemblyIntoPalette(Assembly.LoadFrom(entry.Value), entry.Key, message => Trace.WriteLine(message));
         }
 
         /// <summary>
