@@ -41,7 +41,7 @@ namespace Licensing {
 				DateTime lEnd;
 				if ((lKey == null) || (aProductName == null) || !DateTime.TryParseExact(lKey.GetValue(aProductName) as string, "yyyy-MM-dd", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out lEnd))
 					return 0;
-				var lDays = (lEnd - DateTime.UtcNow).Days;
+				var lDays = (lEnd - DateTime.UtcNow.Date).Days;
 				return lDays > 0 ? lDays : 0;
 			}
 		}

@@ -16,10 +16,10 @@ namespace BriroRia.WsdlParser
     internal static class WsdlMerger
     {
         private const string WsdlNamespace = "http://schemas.xmlsoap.org/wsdl/";
+        private const string SchemaNamespace = "http://www.w3.org/2001/XMLSchema";
         private const string XmlnsNamespace = "http://www.w3.org/2000/xmlns/";
         private const string RootNamespacePrefix = "wsdlmerged";
 
-        /// <summary>Merges a description written by ServiceDescription.Write, which always holds a types element.</summary>
         public static XmlReader Merge(Stream wsdl, Uri baseUri)
         {
             wsdl.Position = 0;
@@ -56,16 +56,32 @@ namespace BriroRia.WsdlParser
                 XmlDocument imported = new XmlDocument();
                 imported.Load(importUri.AbsoluteUri);
                 XmlElement importedRoot = imported.DocumentElement;
+                if (importedRoot.NamespaceURI == SchemaNamespace)
+                {
+                    AddSchema(definitions, importedRoot, importUri);
+                    continue;
+                }
                 InlineImports(definitions, importedRoot, importUri, loadedUris);
                 foreach (XmlElement child in importedRoot.ChildNodes.OfType<XmlElement>().Where(child => child.NamespaceURI == WsdlNamespace))
                 {
                     if (child.LocalName == "types")
                         foreach (XmlElement schema in child.ChildNodes.OfType<XmlElement>())
-                            WsdlChildren(definitions, "types").First().AppendChild(CopyWithNamespaces(definitions, schema));
+                            AddSchema(definitions, schema, importUri);
                     else if (child.LocalName != "documentation")
                         definitions.AppendChild(CopyWithNamespaces(definitions, child));
                 }
             }
+        }
+
+        private static void AddSchema(XmlElement definitions, XmlElement schema, Uri schemaUri)
+        {
+            XmlElement types = WsdlChildren(definitions, "types").FirstOrDefault()
+                ?? (XmlElement)definitions.PrependChild(definitions.OwnerDocument.CreateElement(definitions.Prefix, "types", WsdlNamespace));
+            XmlElement copy = CopyWithNamespaces(definitions, schema);
+            // Schema locations are relative to the imported document, not to the root.
+            foreach (XmlElement reference in copy.ChildNodes.OfType<XmlElement>().Where(child => child.HasAttribute("schemaLocation")))
+                reference.SetAttribute("schemaLocation", new Uri(schemaUri, reference.GetAttribute("schemaLocation")).AbsoluteUri);
+            types.AppendChild(copy);
         }
 
         /// <summary>Copies an element into the root document with the namespace declarations in scope at its source.</summary>

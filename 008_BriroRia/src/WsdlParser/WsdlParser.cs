@@ -458,7 +458,7 @@ namespace BriroRia.WsdlParser
                                             while (enStructItems.MoveNext())
                                             {
                                                 RodlField field = (RodlField)enStructItems.Current;
-                                                AddOperationParameter(operation, field.Name, field.DataType, direction, true, field);
+                                                AddOperationParameter(operation, field.CustomAttributes["SoapName"] ?? field.Name, field.DataType, direction, true, field);
                                             } 
                                         }
                                     }

@@ -171,6 +171,27 @@ namespace Everwood.Tests.Ide
         }
 
         [Fact]
+        public void WelcomeForm_PassesOverASampleWhoseFolderIsGone()
+        {
+            const string SamplesKey = @"SOFTWARE\BranoMex\Everwood\Samples\RAD Studio XE10";
+            Write("Sample.groupproj", "");
+            using (var key = Registry.LocalMachine.CreateSubKey(SamplesKey))
+            {
+                key.SetValue(ValueName, fFolder);
+                key.SetValue(ValueName + ".Stale", Path.Combine(fFolder, "Gone"));
+            }
+            try
+            {
+                using (var welcome = new WelcomeForm(new RadStudioIdeServices()))
+                    Assert.Equal(new object[] { ValueName }, welcome.Controls.OfType<System.Windows.Forms.ListBox>().Single().Items.Cast<object>().Where(item => item.ToString().StartsWith(ValueName)));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKey(SamplesKey, false);
+            }
+        }
+
+        [Fact]
         public void WizardEngine_LicenceCheckDoesNotPassWithoutALicence()
         {
             var engine = WizardBase.Create(new Dictionary<string, string> { { "IdeCode", "RAD" } });

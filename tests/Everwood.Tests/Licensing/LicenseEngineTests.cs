@@ -29,21 +29,23 @@ public class LicenseEngineTests
     }
 
     [Fact]
-    public void RecordedTrialGivesTrialWithItsDaysLeft()
+    public void TrialEndingTomorrowGivesTrialWithOneDayLeftInBothEngines()
     {
-        using (new TrialScope("TrialProductA", DateTime.UtcNow.Date.AddDays(11)))
+        using (new TrialScope("TrialProductA", DateTime.UtcNow.Date.AddDays(1)))
         {
             LicenseRecordInfo(new LicenseManager(), "TrialProductA", out var lResult, out var lInfo);
             Assert.Equal(ChoiceKind.Trial, lResult);
             Assert.Equal(LicenseType.Trial, lInfo.LicenseType);
-            Assert.Equal(10, (lInfo.EndDate.Value - DateTime.UtcNow).Add(TimeSpan.FromMinutes(1)).Days);
+            Assert.Equal(1, (lInfo.EndDate.Value - DateTime.UtcNow).Add(TimeSpan.FromMinutes(1)).Days);
+            License lStatementInfo;
+            Assert.Equal(ChoiceKind.Trial, new Statement().ConfirmService("TrialProductA", ModeKind.mkpAny, Guid.Empty, 0, 1, false, Build, false, out lStatementInfo));
         }
     }
 
     [Fact]
-    public void PastTrialGivesNo()
+    public void TrialEndingTodayGivesNo()
     {
-        using (new TrialScope("TrialProductB", DateTime.UtcNow.Date.AddDays(-1)))
+        using (new TrialScope("TrialProductB", DateTime.UtcNow.Date))
         {
             LicenseRecordInfo(new LicenseManager(), "TrialProductB", out var lResult, out var lInfo);
             Assert.Equal(ChoiceKind.No, lResult);

@@ -49,6 +49,27 @@ public class UpdateCheckTests
     }
 
     [Fact]
+    public void InstalledProductsAreKnownWithoutAnyFeed()
+    {
+        const string lRemovedKey = "SOFTWARE\\BranoMex\\UpdTestRemoved for .NET";
+        using (var lKey = Registry.LocalMachine.CreateSubKey(InstallKey))
+            lKey.SetValue("InstallDir", "/opt/updtestproduct");
+        Registry.LocalMachine.CreateSubKey(lRemovedKey).Close();
+        try
+        {
+            var lProduct = Assert.Single(new LicensedProductCollection().GetProducts().Values, p => p.Name.StartsWith("UpdTest", StringComparison.OrdinalIgnoreCase));
+            // Mono's registry gives key names in lower case.
+            Assert.Equal("UpdTestProduct for .NET", lProduct.FullName, ignoreCase: true);
+            Assert.True(lProduct.Installed);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKey(InstallKey, false);
+            Registry.LocalMachine.DeleteSubKey(lRemovedKey, false);
+        }
+    }
+
+    [Fact]
     public void RefusedAccountFeedFallsBackToTheVersionFeed()
     {
         using (new ServerScope("UpdFallbackProduct;for Java;4.1.0.7;2026-08-01"))

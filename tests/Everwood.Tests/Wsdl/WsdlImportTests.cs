@@ -84,6 +84,40 @@ namespace Everwood.Tests.Wsdl
         }
 
         [Fact]
+        public void ImportWsdl_SchemaImportOfAnImportedWsdl_ResolvesAgainstThatWsdlsFolder()
+        {
+            // hotel.wsdl imports hotel/contract.wsdl, whose schema imports data.xsd beside it.
+            var rodl = Import("hotel.wsdl", nillableWrappers: true);
+
+            Assert.Equal(new[] { "Who:Guest:In", "Given:Room:Result" }, Entities(rodl, "//Operation[@Name='Book']/Parameters/Parameter"));
+            Assert.Equal(new[] { "Guest", "Room" }, Entities(rodl, "/Library/Structs/Struct"));
+        }
+
+        [Fact]
+        public void ImportWsdl_WsdlImportOfASchemaDocument_JoinsTheTypes()
+        {
+            // booking.wsdl has no types; its rpc parts are typed from a wsdl:import of hotel/data.xsd.
+            var rodl = Import("booking.wsdl", nillableWrappers: true);
+
+            Assert.Equal(new[] { "Who:Guest:In", "Given:Room:Result" }, Entities(rodl, "//Operation[@Name='Reserve']/Parameters/Parameter"));
+            Assert.Equal(new[] { "Name:UTF8String", "Nights:Integer" }, Entities(rodl, "/Library/Structs/Struct[@Name='Guest']/Elements/Element"));
+        }
+
+        [Fact]
+        public void ImportWsdl_UnwrappedParameterNamedLikeItsType_KeepsTheElementNameAsSoapName()
+        {
+            // Guest is declared before its wrapper Arrive, Room after its wrapper Leave.
+            var rodl = Import("guests.wsdl", nillableWrappers: true);
+
+            foreach (var (operation, name) in new[] { ("Arrive", "Guest"), ("Leave", "Room") })
+            {
+                string parameter = "//Operation[@Name='" + operation + "']/Parameters/Parameter";
+                Assert.Equal(new[] { "_" + name + ":" + name + ":In" }, Entities(rodl, parameter));
+                Assert.Equal(name, Attribute(rodl, parameter, "SoapName"));
+            }
+        }
+
+        [Fact]
         public void ImportWsdl_AllBindings_ImportsEveryPortAsAService()
         {
             var all = Import("shop.wsdl", nillableWrappers: true, allBindings: true);

@@ -15,6 +15,25 @@ namespace BranoMex.Everwood.Live
     {
         private readonly Dictionary<LicenseCacheKeyPair<string, string>, LicensedProduct> fProducts = new Dictionary<LicenseCacheKeyPair<string, string>, LicensedProduct>();
 
+        /// <summary>
+        /// Starts with the products installed on this machine (HKLM SOFTWARE\BranoMex\&lt;Name&gt; for
+        /// &lt;Platform&gt; with an InstallDir), which are known without any feed; the update check
+        /// fills the same entries by name and platform.
+        /// </summary>
+        public LicensedProductCollection()
+        {
+            using (var lKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BranoMex"))
+                foreach (var lKeyName in lKey?.GetSubKeyNames() ?? new string[0])
+                {
+                    var lForIndex = lKeyName.IndexOf(" for ");
+                    if (lForIndex < 0)
+                        continue;
+                    var lProduct = new LicensedProduct { Name = lKeyName.Substring(0, lForIndex), Platform = lKeyName.Substring(lForIndex + 5) };
+                    if (lProduct.Installed)
+                        fProducts[new LicenseCacheKeyPair<string, string>(lProduct.Name, lProduct.Platform)] = lProduct;
+                }
+        }
+
         public Dictionary<LicenseCacheKeyPair<string, string>, LicensedProduct> GetProducts()
         {
             return fProducts;

@@ -23,7 +23,9 @@ namespace BranoMex.Everwood
         public WelcomeForm(IdeServices ideServices)
         {
             fIdeServices = ideServices;
-            fSampleFolders = new RegistryService().ReadRegistryKeyValues<string>(String.Format(SamplesKey, ideServices.IdeNameEx));
+            // A sample whose folder no longer exists is passed over, so a stale entry can't be opened.
+            fSampleFolders = new RegistryService().ReadRegistryKeyValues<string>(String.Format(SamplesKey, ideServices.IdeNameEx))
+                .Where(sample => new StorageService().FolderExists(sample.Value)).ToDictionary(sample => sample.Key, sample => sample.Value);
 
             Text = "BranoMex Everwood™ Welcome Screen";
             StartPosition = FormStartPosition.CenterScreen;
