@@ -16,15 +16,27 @@ namespace Licensing {
 		public T1 First { get; private set; }
 		public T2 Second { get; private set; }
 
+		// Names and platforms are registry key names, which don't differ by case (Mono's registry
+		// gives them in lower case).
+		private static bool Same<T>(T aOne, T aOther)
+		{
+			return (aOne is string) && (aOther is string) ? String.Equals(aOne as string, aOther as string, StringComparison.OrdinalIgnoreCase) : EqualityComparer<T>.Default.Equals(aOne, aOther);
+		}
+
+		private static int Hash<T>(T aValue)
+		{
+			return aValue is string ? StringComparer.OrdinalIgnoreCase.GetHashCode(aValue as string) : EqualityComparer<T>.Default.GetHashCode(aValue);
+		}
+
 		public override bool Equals(object aOther)
 		{
 			var lOther = aOther as LicenseCacheKeyPair<T1, T2>;
-			return (lOther != null) && EqualityComparer<T1>.Default.Equals(First, lOther.First) && EqualityComparer<T2>.Default.Equals(Second, lOther.Second);
+			return (lOther != null) && Same(First, lOther.First) && Same(Second, lOther.Second);
 		}
 
 		public override int GetHashCode()
 		{
-			return (EqualityComparer<T1>.Default.GetHashCode(First) * 397) ^ EqualityComparer<T2>.Default.GetHashCode(Second);
+			return (Hash(First) * 397) ^ Hash(Second);
 		}
 	}
 }

@@ -57,10 +57,10 @@ public class UpdateCheckTests
         Registry.LocalMachine.CreateSubKey(lRemovedKey).Close();
         try
         {
-            var lProduct = Assert.Single(new LicensedProductCollection().GetProducts().Values, p => p.Name.StartsWith("UpdTest", StringComparison.OrdinalIgnoreCase));
-            // Mono's registry gives key names in lower case.
-            Assert.Equal("UpdTestProduct for .NET", lProduct.FullName, ignoreCase: true);
-            Assert.True(lProduct.Installed);
+            // The key the feeds use finds the entry, though Mono's registry gives key names in lower case.
+            var lProducts = new LicensedProductCollection().GetProducts();
+            Assert.True(lProducts[new LicenseCacheKeyPair<string, string>("UpdTestProduct", ".NET")].Installed);
+            Assert.False(lProducts.ContainsKey(new LicenseCacheKeyPair<string, string>("UpdTestRemoved", ".NET")));
         }
         finally
         {
