@@ -9,9 +9,9 @@ namespace BriroRia.WsdlParser
     /// <summary>
     /// Inlines the documents that a WSDL pulls in with wsdl:import, recursively and each location
     /// once, so that one service description holds every schema, message, port type, binding and
-    /// service. A description looks bindings, port types and messages up in its own target
-    /// namespace, so the references to them are pointed at the root's target namespace; schema
-    /// references stay as they are.
+    /// service; an imported schema document joins the types. A description looks bindings, port
+    /// types and messages up in its own target namespace, so the references to them are pointed at
+    /// the root's target namespace; schema references stay as they are.
     /// </summary>
     internal static class WsdlMerger
     {
