@@ -14,7 +14,8 @@ namespace Licensing
             /// <summary>
             /// aAsync is 0 to run lazily on the first GetValue call, 1 to start at once via
             /// BeginInvoke so the result can be collected later, and 2 to queue the work on the
-            /// thread pool without keeping a handle.
+            /// thread pool without keeping a handle; the pool item fetches the value through
+            /// GetValue, so the method still runs once.
             /// </summary>
             internal DeferredResult(Func<T0> aMethod, int aAsync)
             {
@@ -57,7 +58,7 @@ namespace Licensing
 
             private void ThreadPoolInvoke(object dummy)
             {
-                fMethod();
+                GetValue();
             }
 
             private T0 GetValue()
@@ -134,7 +135,7 @@ namespace Licensing
 
             private void ThreadPoolInvoke(object dummy)
             {
-                fMethod();
+                GetValue();
             }
 
             /// <summary>

@@ -100,6 +100,19 @@ public class UpdateCheckTests
         }
     }
 
+    [Fact]
+    public void ThreadPoolWorkRunsOnceWhenItsResultIsAlsoFetched()
+    {
+        int lResultRuns = 0, lActionRuns = 0;
+        Func<int> lResult = AsyncHelpers.DeferredAction.ExecuteAsync(() => Interlocked.Increment(ref lResultRuns), false);
+        Action lAction = AsyncHelpers.DeferredAction.ExecuteAsync(() => { Interlocked.Increment(ref lActionRuns); }, false);
+        Thread.Sleep(500);
+
+        Assert.Equal(1, lResult());
+        lAction();
+        Assert.Equal(new[] { 1, 1 }, new[] { lResultRuns, lActionRuns });
+    }
+
     private static PhaseKind RunCheck()
     {
         UpdateChecker.Check();
