@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using BranoMex.Everwood;
 using BranoMex.Everwood.RadStudio;
+using Castle.DynamicProxy;
 using Everwood.Templates;
 using Microsoft.Win32;
 using Xunit;
@@ -105,6 +106,24 @@ namespace Everwood.Tests.Ide
             Assert.Equal("program Demo_AppServer;", File.ReadAllText(Path.Combine(output, "Demo_AppServer.dpr")));
             Assert.False(Directory.Exists(Path.Combine(output, "_templateinfo")));
             Assert.Equal(new[] { Path.Combine(output, "Demo_App.dpr") }, fIde.OpenedProjects);
+        }
+
+        [Fact]
+        public void ApplicationGenerator_GoesOnWhenTheEngineGivesNoItems()
+        {
+            // An engine that answers null for every list, as IWizardEngine allows.
+            var engine = new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IWizardEngine>(new NullAnswers());
+            var output = Path.Combine(fFolder, "Out");
+
+            var generator = new ApplicationGenerator("Tests", engine, new RadStudioIdeServices(), new StorageService());
+
+            Assert.True(generator.CreateProject(new Dictionary<string, string> { { "$location$", output } }));
+            Assert.True(Directory.Exists(output));
+        }
+
+        private sealed class NullAnswers : IInterceptor
+        {
+            public void Intercept(IInvocation invocation) { }
         }
 
         [Fact]

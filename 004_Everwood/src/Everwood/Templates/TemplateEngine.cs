@@ -206,7 +206,8 @@ namespace Everwood.Templates {
 			CleanProjectTree(projectTree, templateInfo);
 
 			// Сортируем дерево проекта, чтобы положить файлы в правильные папки
-			projectTree.Sort(new ProjectItemComparer());
+			if (projectTree != null)
+				projectTree.Sort(new ProjectItemComparer());
 
 			// Создаем папки для проекта в файловой системе
 			var folders = new Dictionary<string, string>();

@@ -40,9 +40,9 @@ namespace Everwood.Templates
 					}
 					catch (Exception)
 					{
-						// A listing failure ends the whole walk here, including any remaining
-						// sibling folders, not just this one.
-						return;
+						// A listing failure skips this folder only; the remaining sibling folders
+						// are still walked.
+						continue;
 					}
 					if (files != null)
 					{

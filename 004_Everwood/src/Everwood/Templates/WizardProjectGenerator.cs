@@ -70,7 +70,7 @@ namespace Everwood.Templates
                 StringComparer.OrdinalIgnoreCase);
 
             IList<IProjectItem> projectItems = fWizardEngine.EnumerateProjectItems(string.Empty, replacements);
-            var counterNames = new List<string>(projectItems.Count);
+            var counterNames = new List<string>(projectItems?.Count ?? 0);
             if (projectItems != null)
             {
                 foreach (IProjectItem item in projectItems)
@@ -112,7 +112,7 @@ namespace Everwood.Templates
             List<IProjectItem> generatedItems = fWizardEngine.GenerateProjectItems(string.Empty, replacements);
             // Items are sorted before the loop below, which files them relative to the previous
             // parent.
-            generatedItems.Sort(new ProjectItemComparer());
+            generatedItems?.Sort(new ProjectItemComparer());
 
             // This sentinel is a prefix of no real file name, so the first item is always added as
             // a top-level file.

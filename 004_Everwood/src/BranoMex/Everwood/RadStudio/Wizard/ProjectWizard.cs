@@ -228,9 +228,13 @@ namespace BranoMex.Everwood.RadStudio.Wizard
 				return;
 			}
 
-			// If the dialog is cancelled or the license check fails, the method returns without
-			// generating anything.
-			if (!ShowGUI(wizard)) return;
+			// If the dialog is cancelled or the license check fails, the method unloads the wizard
+			// and returns without generating anything.
+			if (!ShowGUI(wizard))
+			{
+				wizard.UnloadWizard();
+				return;
+			}
 
 			using (var sf = new StatusForm())
 			{
@@ -251,7 +255,9 @@ namespace BranoMex.Everwood.RadStudio.Wizard
 				}
 				catch (Exception exc)
 				{
+					// A failed project is not finalized: the error is shown and nothing is opened.
 					System.Windows.Forms.MessageBox.Show(exc.ToString());
+					return;
 				}
 				finally
 				{
