@@ -31,9 +31,10 @@ namespace IdeBridge {
 				object registryRoot;
 				int hr = shell.GetProperty((int)__VSSPROPID.VSSPROPID_VirtualRegistryRoot, out registryRoot);
 				if (hr >= 0 && registryRoot is string) {
-					RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(registryRoot.ToString());
-					RegistryKey packagesKey = rootKey.OpenSubKey("Packages");
-					if (packagesKey.OpenSubKey(aGuid) != null) return true;
+					using (RegistryKey rootKey = Registry.LocalMachine.OpenSubKey(registryRoot.ToString()))
+					using (RegistryKey packagesKey = rootKey?.OpenSubKey("Packages"))
+					using (RegistryKey packageKey = packagesKey?.OpenSubKey(aGuid))
+						if (packageKey != null) return true;
 				}
 			}
 			return false;
@@ -45,13 +46,15 @@ namespace IdeBridge {
 		/// </summary>
 		private bool AlsoSupports(string aPlatform) {
 			if (!IdeSupportsElements) return false;
-			RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\BranoMex\\Elements");
-			if (key != null) {
-				if (key.GetValue(aPlatform, "").ToString() == "1") return true;
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\BranoMex\\Elements")) {
+				if (key != null) {
+					if (key.GetValue(aPlatform, "").ToString() == "1") return true;
+				}
 			}
-			key = Registry.LocalMachine.OpenSubKey("Software\\BranoMex\\Oxygene");
-			if (key != null) {
-				if (key.GetValue(aPlatform, "").ToString() == "1") return true;
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\BranoMex\\Oxygene")) {
+				if (key != null) {
+					if (key.GetValue(aPlatform, "").ToString() == "1") return true;
+				}
 			}
 			return false;
 		}
@@ -204,9 +207,10 @@ namespace IdeBridge {
 				throw new IdeInitializationException();
 			}
 			// The key path depends on the DTE version string, so each IDE version has its own
-			// General key.
+			// General key. The language is set only where the user has none, so a choice is kept.
 			using (RegistryKey generalKey = Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\VisualStudio\\" + fDTE.Version + "\\General")) {
-				generalKey.SetValue("UILanguage", 1036, RegistryValueKind.DWord);
+				if (generalKey.GetValue("UILanguage") == null)
+					generalKey.SetValue("UILanguage", 1036, RegistryValueKind.DWord);
 			}
 			// User defaults are copied on every construction, and the version checks inside decide
 			// what is actually rewritten.
@@ -245,7 +249,7 @@ namespace IdeBridge {
 						string content = File.ReadAllText(file);
 						content = content.Replace("Format Version 11.00", "Format Version " + VersionNumberString());
 						content = content.Replace("# Visual Studio 2010", "# Visual Studio " + VersionYearString());
-						solution = file.Replace(".2010.sln", VersionSpecificSolutionExtension());
+						solution = file.Substring(0, file.Length - ".2010.sln".Length) + VersionSpecificSolutionExtension();
 						File.WriteAllText(solution, content);
 						break;
 					}

@@ -92,6 +92,23 @@ namespace Everwood.Tests.VisualStudio
         }
 
         [Fact]
+        public void Construction_KeepsTheUsersUiLanguage()
+        {
+            const string GeneralKey = @"Software\Microsoft\VisualStudio\15.0\General";
+            using (var general = Registry.CurrentUser.CreateSubKey(GeneralKey))
+                general.SetValue("UILanguage", 1033, RegistryValueKind.DWord);
+            try
+            {
+                CreateServices();
+                Assert.Equal(1033, Registry.CurrentUser.OpenSubKey(GeneralKey).GetValue("UILanguage"));
+            }
+            finally
+            {
+                Registry.CurrentUser.OpenSubKey(GeneralKey, true).DeleteValue("UILanguage", false);
+            }
+        }
+
+        [Fact]
         public void CopyUserData_CopiesOnceEverEntriesOnlyOnce()
         {
             using (var template = Registry.LocalMachine.CreateSubKey(@"Software\BranoMex\" + fProduct + @"\UserHiveTemplates\OnceEver\Defaults\Editor"))

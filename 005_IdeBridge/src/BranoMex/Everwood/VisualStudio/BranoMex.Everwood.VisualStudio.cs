@@ -125,6 +125,7 @@ namespace BranoMex.Everwood.VisualStudio {
 
 		protected override void Dispose(bool disposing) {
 			BranoMex.Everwood.Live.Live.Cleanup();
+			base.Dispose(disposing);
 		}
 
 		#region IVsInstalledProduct Members

@@ -67,7 +67,7 @@ namespace BranoMex.Everwood.VisualStudio {
 			var resetEvent = innerAction.BeginInvoke(null, null);
 			while (true) {
 				if (resetEvent.AsyncWaitHandle.WaitOne(250, false)) break;
-				System.Threading.Thread.Sleep(0);
+				System.Windows.Forms.Application.DoEvents();
 			}
 			System.Windows.Forms.Application.DoEvents();
 		}
@@ -116,7 +116,7 @@ namespace BranoMex.Everwood.VisualStudio {
 			IDictionary<string, IDictionary<string, string>> customProperties = new Dictionary<string, IDictionary<string, string>>(32);
 			var projectFileName = string.Empty;
 			var items = fWizardEngine.GenerateProjectItems(projectCode, fReplacementsDictionary);
-			items.Sort(new ProjectItemComparer());
+			items?.Sort(new ProjectItemComparer());
 			TemplateFile customProps = null;
 			if (items != null) foreach (var element in items) {
 					var file = element as TemplateFile;
@@ -136,7 +136,7 @@ namespace BranoMex.Everwood.VisualStudio {
 					xml.Load(new MemoryStream(customProps.Contents));
 					var el = xml.DocumentElement;
 					if (el != null) foreach (XmlNode child in el) {
-							var fileName = child.Attributes["Name"]?.Value;
+							var fileName = child.Attributes?["Name"]?.Value;
 							// A ProjectFile entry names the project template file, matched by file
 							// name suffix. For a subproject it is used to add a new project. For
 							// the main project it is only removed from the items.
@@ -145,8 +145,8 @@ namespace BranoMex.Everwood.VisualStudio {
 								if (string.IsNullOrEmpty(fileName)) continue;
 								Dictionary<string, string> properties = new Dictionary<string, string>(8);
 								if (child != null) foreach (XmlNode prop in child) {
-										var propName = prop.Attributes["Name"]?.Value;
-										var propValue = prop.Attributes["Value"]?.Value;
+										var propName = prop.Attributes?["Name"]?.Value;
+										var propValue = prop.Attributes?["Value"]?.Value;
 										if (string.IsNullOrEmpty(propName) || (propValue == null)) continue;
 										if (properties.ContainsKey(propName)) continue;
 										properties.Add(propName, propValue);
