@@ -19,16 +19,17 @@ namespace BranoMex.Olympia
         private const int EVENT_USER_UPDATE_PERIOD = 60;
 
         static OlympiaEngine fInstance;
+        static readonly object fInstanceLock = new object();
 
         public static OlympiaEngine Instance
         {
             get
             {
                 // Creating the engine stores it in fInstance through the constructor, so later
-                // reads return that same object. Because the read and the creation are not locked
-                // together, two threads that both see null will both construct, and the second
-                // constructor throws.
-                return fInstance ?? new OlympiaEngine();
+                // reads return that same object. The read and the creation are locked together,
+                // so two threads that both come first still get one engine.
+                lock (fInstanceLock)
+                    return fInstance ?? new OlympiaEngine();
             }
         }
         #endregion
@@ -216,8 +217,8 @@ namespace BranoMex.Olympia
                     finally
                     {
                         (reader as IDisposable)?.Dispose();
+                        cmd.Dispose();
                     }
-                    cmd.Dispose();
                 }
                 catch (Exception)
                 {
@@ -425,8 +426,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 CommitTransaction(connection);
             }
@@ -476,8 +477,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 CommitTransaction(connection);
             }
@@ -520,8 +521,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 CommitTransaction(connection);
             }
@@ -614,8 +615,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 CommitTransaction(connection);
             }
@@ -738,10 +739,8 @@ namespace BranoMex.Olympia
                                 while (en.MoveNext())
                                 {
                                     Guid id = en.Current;
-                                    // This throws when recipients is null and a server has active
-                                    // clients. That only happens after the event has already been
-                                    // committed.
-                                    int index = Array.IndexOf(recipients, id);
+                                    // A null recipient list matches no client.
+                                    int index = recipients == null ? -1 : Array.IndexOf(recipients, id);
                                     if (index != -1)
                                         output.Add(id);
                                 }
@@ -870,8 +869,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 byte[] count = BinHelpers.Int32ToBuffer(resultCounter);
                 // write counter into the position we initially left empty
@@ -928,8 +927,8 @@ namespace BranoMex.Olympia
                 finally
                 {
                     (reader as IDisposable)?.Dispose();
+                    cmd.Dispose();
                 }
-                cmd.Dispose();
 
                 CommitTransaction(connection);
             }
