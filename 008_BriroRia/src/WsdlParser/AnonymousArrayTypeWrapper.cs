@@ -106,6 +106,12 @@ namespace BriroRia.WsdlParser
                                 else if (p.ParamFlag == ParamFlags.pfInput)
                                 {
                                     if (!notFirst) continue;
+                                    // Header names are the SOAP part names, so the SOAP name
+                                    // is used when present and the parameter name otherwise.
+                                    // Headers are passed over before or after the body.
+                                    string partName = p.CustomAttributes[WsdlConstants.Attribute_SOAP_Name] ?? p.Name;
+                                    if (headers.Contains(partName))
+                                        continue;
                                     if (bodyParam != null)
                                     {
                                         notFirst = false;
@@ -113,11 +119,6 @@ namespace BriroRia.WsdlParser
                                     }
                                     else
                                     {
-                                        // Header names are the SOAP part names, so the SOAP name
-                                        // is used when present and the parameter name otherwise.
-                                        string partName = p.CustomAttributes[WsdlConstants.Attribute_SOAP_Name] ?? p.Name;
-                                        if (headers.Contains(partName))
-                                            continue;
                                         bodyParam = p;  
 
                                     }                                  

@@ -215,7 +215,13 @@ namespace BriroRia.WsdlParser
             }
             serviceReader.DtdProcessing = DtdProcessing.Ignore;
 
-            ServiceDescription rootWsdl = ServiceDescription.Read(serviceReader, true);
+            ServiceDescription rootWsdl;
+            // The reader closes the file or network stream it opened, also when reading fails.
+            try {
+                rootWsdl = ServiceDescription.Read(serviceReader, true);
+            } finally {
+                serviceReader.Close();
+            }
             // Documents with wsdl:import are written back out and merged into one description so
             // later lookups see every message, binding and port type in one place.
             if (rootWsdl.Imports.Count > 0) {
@@ -402,9 +408,10 @@ namespace BriroRia.WsdlParser
         }
 
         private XmlSchema LoadXmlSchema(Uri schemaUri) {
-            XmlTextReader xmlReader = new XmlTextReader(schemaUri.AbsoluteUri);
-            xmlReader.DtdProcessing = DtdProcessing.Ignore;
-            return XmlSchema.Read(xmlReader, null);
+            using (XmlTextReader xmlReader = new XmlTextReader(schemaUri.AbsoluteUri)) {
+                xmlReader.DtdProcessing = DtdProcessing.Ignore;
+                return XmlSchema.Read(xmlReader, null);
+            }
         }
 
 
@@ -650,7 +657,12 @@ namespace BriroRia.WsdlParser
                 }
             }
 
-            // A missing style is treated as document, the SOAP default.
+            // A missing style is taken from the binding, and without one there it is treated as
+            // document, the SOAP default.
+            SoapBinding soapBinding = (SoapBinding)operationBinding.Binding.Extensions.Find(typeof(SoapBinding));
+            if (bindingStyle == SoapBindingStyle.Default && soapBinding != null) {
+                bindingStyle = soapBinding.Style;
+            }
             if (bindingStyle == SoapBindingStyle.Default) {
                 bindingStyle = SoapBindingStyle.Document;
             }
@@ -848,11 +860,9 @@ namespace BriroRia.WsdlParser
                                     RodlException except = (RodlException)enEx.Current;
                                     // The flag is named inversely: it turns false when a library
                                     // exception already carries this fault's ElementName, and that
-                                    // fault is then skipped. The comparison uses the underscored
-                                    // name while ElementName stores the raw name, so a fault whose
-                                    // name contains '.' is never matched and is added again on
-                                    // each operation that declares it.
-                                    if (except.CustomAttributes["ElementName"] == faultName)
+                                    // fault is then skipped. ElementName stores the raw name, so
+                                    // the raw name is compared.
+                                    if (except.CustomAttributes["ElementName"] == fault.Name)
                                     {
                                         exceptionAlreadyExists = false;
                                         break;
@@ -867,7 +877,8 @@ namespace BriroRia.WsdlParser
                         exception.Name = faultName;
                         // The fault message's first-level parts are resolved to registered
                         // structs, whose fields become exception fields; a field without a name
-                        // takes its type name.
+                        // takes its type name. A part of any other type becomes one field named
+                        // like the part.
                         Message faultMessage = fMessageCollection[fault.Message.Name];
 
                         exception.CustomAttributes["ElementName"] = fault.Name;
@@ -903,6 +914,14 @@ namespace BriroRia.WsdlParser
 
                                     // add all faulttype elements to exception, based on the typedefenition for the given namespace
                                     RodlField exceptionField;
+                                    if (faultRodlType == null)
+                                    {
+                                        exceptionField = new RodlField();
+                                        exceptionField.Name = string.IsNullOrEmpty(faultPart.Name) ? traceType : faultPart.Name;
+                                        exceptionField.DataType = faultType;
+                                        exception.Items.Add(exceptionField);
+                                        continue;
+                                    }
                                     var structItems = faultRodlType.Items;
                                     if (structItems != null)
                                     {
@@ -970,7 +989,7 @@ namespace BriroRia.WsdlParser
             // The library must be prepared after loading because it copies the target namespace
             // from the root description.
             fRodlLibrary = PrepareRodlLibrary();
-            fTypeManager = new WsdlTypeManager(fRodlLibrary, fStringTypeMapping); // This class' methods encapsulate type handling
+            fTypeManager = new WsdlTypeManager(fRodlLibrary, fStringTypeMapping, fWsdlRootService.Namespaces); // This class' methods encapsulate type handling
 
             // We create a RODLLibrary, named after the service, then process the datatypes
             // WSDL datatypes are available for the service

@@ -6,6 +6,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 using System.Xml;
 using System.Xml.Schema;
+using System.Xml.Serialization;
 
 namespace BriroRia.WsdlParser
 {
@@ -19,9 +20,10 @@ namespace BriroRia.WsdlParser
     {
         #region Class Overridings
 
-        public WsdlTypeManager(RodlLibrary destinationLibrary, string stringTypeMapping)
+        public WsdlTypeManager(RodlLibrary destinationLibrary, string stringTypeMapping, XmlSerializerNamespaces wsdlNamespaces)
         {
             this.fRodlLibrary = destinationLibrary;
+            this.fWsdlNamespaces = wsdlNamespaces;
 
             this.RegisterPrimitiveWsdlTypes(WsdlConstants.Mapping_PrimitiveTypes, WsdlConstants.Namespace_PrimitiveTypes, stringTypeMapping);
             this.RegisterPrimitiveWsdlTypes(WsdlConstants.Mapping_SerializationTypes, WsdlConstants.Namespace_Serialization, stringTypeMapping);
@@ -39,6 +41,7 @@ namespace BriroRia.WsdlParser
         internal IList<WsdlUnknownTypeReference>    fWsdlUnresolvedTypes = new List<WsdlUnknownTypeReference>(128);
         internal IDictionary<string, string>        fWsdlRegisteredArrayTypes = new Dictionary<string, string>(128);
         internal RodlLibrary    fRodlLibrary;
+        internal XmlSerializerNamespaces fWsdlNamespaces;
 
         #endregion
 
@@ -81,13 +84,14 @@ namespace BriroRia.WsdlParser
             this.RegisterPrimitiveWsdlTypes(typeMapping, wsdlNamespace);
         }
 
-        internal string ResolveWsdlTypeAlias(string wsdlTypeName)
+        internal string ResolveWsdlTypeAlias(string wsdlTypeName, ISet<string> visitedNames = null)
         {
             // This follows an alias chain to its end, for example A -> B -> xs:int. The check
-            // against self stops an alias that points to itself. A longer loop such as A -> B -> A
-            // would recurse without end.
-            if (this.fWsdlTypeAliases.ContainsKey(wsdlTypeName) && this.fWsdlTypeAliases[wsdlTypeName] != wsdlTypeName)
-                return this.ResolveWsdlTypeAlias(this.fWsdlTypeAliases[wsdlTypeName]);
+            // against self stops an alias that points to itself, and a name met before stops a
+            // longer loop such as A -> B -> A.
+            visitedNames = visitedNames ?? new HashSet<string>();
+            if (this.fWsdlTypeAliases.ContainsKey(wsdlTypeName) && this.fWsdlTypeAliases[wsdlTypeName] != wsdlTypeName && visitedNames.Add(wsdlTypeName))
+                return this.ResolveWsdlTypeAlias(this.fWsdlTypeAliases[wsdlTypeName], visitedNames);
             return wsdlTypeName;
         }
 
@@ -308,14 +312,15 @@ namespace BriroRia.WsdlParser
             int unboundedCost = -1;
             if (wsdlTypeDefinition == null)
                 return null;
-            // Types made only of attributes, and simple-content extensions, are rebuilt as a
-            // synthetic sequence. Every attribute becomes a string element. The simple content
-            // itself becomes an element named "Value".
+            // Types made only of attributes, and simple-content extensions and restrictions, are
+            // rebuilt as a synthetic sequence. Every attribute becomes a string element. The
+            // simple content itself becomes an element named "Value".
             if (wsdlTypeDefinition.Attributes?.Count > 0 && wsdlTypeDefinition.Particle == null ||
                 wsdlTypeDefinition.ContentModel is XmlSchemaSimpleContent)
             {
                 // SimpleContent Extension - treat as sequence
                 XmlSchemaSimpleContentExtension wsdlSimpleContentExtension = null;
+                XmlQualifiedName wsdlSimpleContentBaseTypeName = null;
                 XmlSchemaComplexContentExtension wsdlComplexContentExtension = null;
                 XmlSchemaSequence seq = new XmlSchemaSequence();
                 XmlSchemaObjectCollection attrs = null;
@@ -323,11 +328,13 @@ namespace BriroRia.WsdlParser
                 if (wsdlTypeDefinition.ContentModel is XmlSchemaSimpleContent)
                 {
                     wsdlSimpleContentExtension = wsdlTypeDefinition.ContentModel.Content as XmlSchemaSimpleContentExtension;
-                    attrs = wsdlSimpleContentExtension.Attributes;
+                    XmlSchemaSimpleContentRestriction wsdlSimpleContentRestriction = wsdlTypeDefinition.ContentModel.Content as XmlSchemaSimpleContentRestriction;
+                    wsdlSimpleContentBaseTypeName = wsdlSimpleContentExtension?.BaseTypeName ?? wsdlSimpleContentRestriction.BaseTypeName;
+                    attrs = wsdlSimpleContentExtension?.Attributes ?? wsdlSimpleContentRestriction.Attributes;
                     XmlSchemaElement valElem;
                     valElem = new XmlSchemaElement();
                     valElem.Name = "Value";
-                    valElem.SchemaTypeName = wsdlSimpleContentExtension.BaseTypeName;
+                    valElem.SchemaTypeName = wsdlSimpleContentBaseTypeName;
                     seq.Items.Add(valElem);
                 }
                 else if (wsdlTypeDefinition.ContentModel is XmlSchemaComplexContent)
@@ -354,10 +361,10 @@ namespace BriroRia.WsdlParser
                         }
                     }
                 RodlComplexEntity seqRodl = (this.CreateRodlComplexSequenceType(wsdlTypeName, seq) as RodlComplexEntity);
-                if (wsdlSimpleContentExtension != null)
+                if (wsdlSimpleContentBaseTypeName != null)
                 {
                     seqRodl.CustomAttributes.Add("IsSimpleTypeExtension", "1");
-                    seqRodl.CustomAttributes.Add("SimpleType", wsdlSimpleContentExtension.BaseTypeName.Name);
+                    seqRodl.CustomAttributes.Add("SimpleType", wsdlSimpleContentBaseTypeName.Name);
                 }
                 if (wsdlComplexContentExtension != null)
                     (seqRodl as RodlEntityWithAncestor).AncestorName = this.ResolveRodlType(wsdlComplexContentExtension.BaseTypeName.Name, wsdlComplexContentExtension.BaseTypeName.Namespace, seqRodl);
@@ -408,7 +415,7 @@ namespace BriroRia.WsdlParser
                             if (attribute.UnhandledAttributes != null)
                                 foreach (XmlAttribute attr in attribute.UnhandledAttributes)
                                     if (attr.LocalName == "arrayType")
-                                        return CreateRodlArrayType(wsdlTypeName, null, wsdlTypeDefinition.QualifiedName, ResolveWsdlArrayItemType(attr.Value), string.Empty, wsdlTypeDefinition.Particle?.MinOccurs ?? 0, wsdlTypeDefinition.Particle?.MaxOccurs ?? unboundedCost, false, false);
+                                        return CreateRodlArrayType(wsdlTypeName, null, wsdlTypeDefinition.QualifiedName, ResolveWsdlArrayItemType(attr.Value, attribute), string.Empty, wsdlTypeDefinition.Particle?.MinOccurs ?? 0, wsdlTypeDefinition.Particle?.MaxOccurs ?? unboundedCost, false, false);
                         }
                 }
 
@@ -497,13 +504,21 @@ namespace BriroRia.WsdlParser
                 }
         }
 
-        internal static XmlQualifiedName ResolveWsdlArrayItemType(string wsdlTypeDefinition)
+        internal XmlQualifiedName ResolveWsdlArrayItemType(string wsdlTypeDefinition, XmlSchemaObject scope)
         {
             // The last colon splits the prefix from the local name, and "[" ends the local name.
-            // For example, "tns:Item[]" gives Item in namespace "tns". The namespace comes back as
-            // the prefix, not as a URI.
+            // For example, "tns:Item[]" gives Item in the namespace that "tns" is declared for:
+            // on the attribute or an enclosing schema object, else on the description. Text
+            // before the colon that is no declared prefix is kept as the namespace.
             int ns = wsdlTypeDefinition.LastIndexOf(':');
             string namespaceString = (ns > 0) ? wsdlTypeDefinition.Substring(0, ns) : string.Empty;
+            XmlQualifiedName declaration = null;
+            for (; ns > 0 && declaration == null && scope != null; scope = scope.Parent)
+                declaration = Array.Find(scope.Namespaces.ToArray(), prefix => prefix.Name == namespaceString);
+            if (ns > 0 && declaration == null && this.fWsdlNamespaces != null)
+                declaration = Array.Find(this.fWsdlNamespaces.ToArray(), prefix => prefix.Name == namespaceString);
+            if (declaration != null)
+                namespaceString = declaration.Namespace;
             int openBracket = wsdlTypeDefinition.IndexOf('[', ns + 1);
             if (openBracket> ns)
                 return new XmlQualifiedName(wsdlTypeDefinition.Substring(ns + 1, openBracket - ns - 1), namespaceString);

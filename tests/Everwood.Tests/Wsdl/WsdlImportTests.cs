@@ -118,6 +118,33 @@ namespace Everwood.Tests.Wsdl
         }
 
         [Fact]
+        public void ImportWsdl_ImportedSchemaTypes_ResolveSoapArrayPrefixesSimpleContentRestrictionsAndAliasLoops()
+        {
+            // store.xsd, imported by store.wsdl's schema: Counts is a SOAP-encoded array of "xs:int[]",
+            // ShortCode restricts the simple content of Code, and the elements Label and Title are
+            // typed by each other, a loop that leaves label without a type.
+            var rodl = Import("store.wsdl", nillableWrappers: true);
+
+            Assert.Equal(new[] { "code:ShortCode:In", "label:In", "_counts:Counts:In" }, Entities(rodl, "//Operation[@Name='Get']/Parameters/Parameter"));
+            Assert.Equal("Integer", ((XmlElement)rodl.SelectSingleNode("/Library/Arrays/Array[@Name='Counts']")).GetAttribute("ElementType"));
+            Assert.Equal(new[] { "Value:Code" }, Entities(rodl, "/Library/Structs/Struct[@Name='ShortCode']/Elements/Element"));
+            Assert.Equal("1", Attribute(rodl, "/Library/Structs/Struct[@Name='ShortCode']", "IsSimpleTypeExtension"));
+        }
+
+        [Fact]
+        public void ImportWsdl_Operations_TakeTheBindingStyleASimpleFaultPartAndAnAnonymousBodyBeforeAHeader()
+        {
+            // Get takes rpc from the binding and declares the fault Refused, a string; Put is
+            // document/literal, its message holds the body items and the header part ticket.
+            var rodl = Import("store.wsdl", nillableWrappers: true);
+
+            Assert.Equal("http://schemas.xmlsoap.org/soap/encoding/", Attribute(rodl, "//Operation[@Name='Get']", "Style"));
+            Assert.Equal(new[] { "reason:UTF8String" }, Entities(rodl, "/Library/Exceptions/Exception[@Name='Refused']/Elements/Element"));
+            Assert.Equal("Ids_Anonymous", ((XmlElement)rodl.SelectSingleNode("//Operation[@Name='Put']/Parameters/Parameter[@Name='items']")).GetAttribute("DataType"));
+            Assert.Equal("1", Attribute(rodl, "/Library/Arrays/Array[@Name='Ids_Anonymous']", "Anonymous"));
+        }
+
+        [Fact]
         public void ImportWsdl_AllBindings_ImportsEveryPortAsAService()
         {
             var all = Import("shop.wsdl", nillableWrappers: true, allBindings: true);
